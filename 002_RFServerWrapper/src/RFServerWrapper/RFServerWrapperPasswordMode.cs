@@ -1,0 +1,15 @@
+namespace RFServerWrapper
+{
+    /// <summary>
+    /// Explicit values keep each number's meaning stable; renumbering changes which mode a number
+    /// selects.
+    /// </summary>
+    public enum RFServerWrapperPasswordMode
+   {
+    RFServerWrapperPasswordModeNone = 0,
+    RFServerWrapperPasswordModeString = 1,
+    RFServerWrapperPasswordModeOnscreen = 2,
+    RFServerWrapperPasswordModeOnscreenOneTime = 3
+   }
+
+}

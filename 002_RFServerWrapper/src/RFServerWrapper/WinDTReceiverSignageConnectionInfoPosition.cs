@@ -1,0 +1,14 @@
+namespace RFServerWrapper
+{
+    public enum WinDTReceiverSignageConnectionInfoPosition
+    {
+        WinDTReceiverSignageConnectionInfoPositionUnknown = 0,
+        /// <summary>
+        /// Implicit values count up from 0, so reordering changes each number.
+        /// </summary>
+        WinDTReceiverSignageConnectionInfoPositionBottomLeft,
+        WinDTReceiverSignageConnectionInfoPositionTopLeft,
+        WinDTReceiverSignageConnectionInfoPositionTopRight,
+        WinDTReceiverSignageConnectionInfoPositionBottomRight
+    }
+}
