@@ -9,6 +9,10 @@ namespace RFServerWrapper
     RFServerWrapperPasswordModeNone = 0,
     RFServerWrapperPasswordModeString = 1,
     RFServerWrapperPasswordModeOnscreen = 2,
+    RFServerWrapperPasswordModePassword = 1,
+    RFServerWrapperPasswordModeSpecifyPassword = 1,
+    RFServerWrapperPasswordModeOnscreenCode = 2,
+    RFServerWrapperPasswordModeOneTimeOnscreenCode = 3,
     RFServerWrapperPasswordModeOnscreenOneTime = 3
    }
 

@@ -1,6 +1,6 @@
 namespace RFServerWrapper
 {
-    public enum WinDTReceiverSignageConnectionInfoPosition
+    public enum WinDTReceiverConnectionInfoPosition
     {
         WinDTReceiverSignageConnectionInfoPositionUnknown = 0,
         /// <summary>

@@ -1,0 +1,7 @@
+namespace RFServerWrapper
+{
+    public enum RFServerWrapperAirPlayHTTPVideoClientState
+    {
+        Playing
+    }
+}

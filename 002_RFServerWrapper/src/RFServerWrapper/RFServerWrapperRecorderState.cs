@@ -1,0 +1,8 @@
+namespace RFServerWrapper
+{
+    public enum RFServerWrapperRecorderState
+    {
+        Closed,
+        Processing
+    }
+}

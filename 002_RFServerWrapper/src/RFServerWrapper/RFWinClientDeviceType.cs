@@ -1,0 +1,60 @@
+namespace RFServerWrapper
+{
+    /// <summary>
+    /// The kind of a client (RFWinClientConnection.DeviceType, an int). RFWinClientDeviceTypes,
+    /// RFServerWrapperClientConnectionDeviceType and RFWinDeviceType give some values other names.
+    /// </summary>
+    public enum RFWinClientDeviceType
+    {
+        None = 0,
+        IPhone4,
+        IPhone5,
+        IPhone5C,
+        IPhone5S,
+        IPhoneSE,
+        IPhone6,
+        IPhone6Plus,
+        IPhone6S,
+        IPhone6SPlus,
+        IPhone7,
+        IPhone7Plus,
+        IPhone8,
+        IPhone8Plus,
+        IPhoneX,
+        IPhoneXS,
+        IPhoneXSMAX,
+        IPhoneXR,
+        IPodTouch,
+        IPodTouch6,
+        IPad,
+        IPadAir,
+        IPadMini,
+        IPadPro,
+        IPadPro9_7,
+        IPadPro10_5,
+        IPadPro11_2018,
+        IPadPro12_9_2018,
+        Mac,
+        Desktop4K,
+        Desktop5K,
+        LocalDisplay,
+        AndroidChromecastDevice,
+        CastDevice4by3,
+        CastDevice3by2,
+        CastDevice16by9,
+        CastDevice16by10,
+        CastDevice5by3,
+        GalaxyS8,
+        Pixel2XL,
+        PixelC,
+        HTC_M7,
+        InputDevice,
+        IPhoneAudioRemoteControl,
+        WindowsDesktop,
+        Windows,
+        Emulator,
+        DittoLevel1,
+        // MainWindow tests the raw type 0x40000 (262144) when a webcam client goes away.
+        Webcam = 0x40000
+    }
+}

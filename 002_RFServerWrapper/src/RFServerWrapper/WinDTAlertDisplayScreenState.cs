@@ -1,0 +1,7 @@
+namespace RFServerWrapper
+{
+    public enum WinDTAlertDisplayScreenState
+    {
+        WinDTAlertDisplayScreenState_Full
+    }
+}

@@ -1,0 +1,6 @@
+namespace RFServerWrapper
+{
+    public enum WinDTAlertUrgency
+    {
+    }
+}

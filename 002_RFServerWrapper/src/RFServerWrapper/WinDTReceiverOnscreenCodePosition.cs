@@ -1,0 +1,12 @@
+namespace RFServerWrapper
+{
+    public enum WinDTReceiverOnscreenCodePosition
+    {
+        OnscreenCodeDefault,
+        OnscreenCodeBottomLeft,
+        OnscreenCodeTopLeft,
+        OnscreenCodeTopRight,
+        OnscreenCodeBottomRight,
+        OnscreenCodeMiddleCenter
+    }
+}
