@@ -55,6 +55,12 @@ namespace Reflector {
 
         private bool _WindowShouldWaitForPixelBuffer;
 
+        private DeviceFrame _Frame;
+
+        private bool _IsRecording;
+
+        private PromptResults _PromptResult;
+
 
         public bool HasClassHubProperties;
 
@@ -155,8 +161,8 @@ namespace Reflector {
                 NotifyPropertyChanged("DeviceCategory");
                 NotifyPropertyChanged("DeviceInfo");
                 NotifyPropertyChanged("Id");
-                NotifyPropertyChanged("InitialWidth");
-                NotifyPropertyChanged("InitialHeight");
+                NotifyPropertyChanged("ClientInitialWidth");
+                NotifyPropertyChanged("ClientInitialHeight");
                 NotifyPropertyChanged("Name");
                 NotifyPropertyChanged("ClientDeviceStartupVisibility");
                 NotifyPropertyChanged("ClientIsEmphasized");
@@ -170,7 +176,7 @@ namespace Reflector {
         public RFWinClientDeviceType ClientConnectionDeviceType {
             get {
                 if (_Client == null) { return RFWinClientDeviceType.None; }
-                else { return _Client.DeviceType; }
+                else { return (RFWinClientDeviceType)_Client.DeviceType; }
             }
         }
 
@@ -572,6 +578,56 @@ namespace Reflector {
                 NotifyPropertyChanged("WindowShouldWaitForPixelBuffer");
             }
         }
+
+        public DeviceFrame Frame {
+            get => _Frame;
+            set {
+                _Frame = value;
+                NotifyPropertyChanged("Frame");
+            }
+        }
+
+        /// <summary>
+        /// Whether the device's open window shows its frame; false without a window.
+        /// </summary>
+        public bool IsFrameShown => DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.ContainsKey(ClientIndex) && DeviceWindow.OpenDeviceWindows[ClientIndex].IsFrameShown;
+
+        public bool IsPromptResultRemembered { get; set; }
+
+        public bool IsRecording {
+            get => _IsRecording;
+            set {
+                _IsRecording = value;
+                NotifyPropertyChanged("IsRecording");
+            }
+        }
+
+        /// <summary>
+        /// The scaling (as a number) to restore when full screen ends.
+        /// </summary>
+        public int PreFullScreenClientScaleMode { get; set; }
+
+        public PromptResults PromptResult {
+            get => _PromptResult;
+            set {
+                _PromptResult = value;
+                NotifyPropertyChanged("PromptResult");
+            }
+        }
+
+        public bool RememberedDataRecovered { get; set; }
+
+        /// <summary>
+        /// NaN until a window position is remembered.
+        /// </summary>
+        public double RememberedDeviceWindowLeft { get; set; } = double.NaN;
+
+        public double RememberedDeviceWindowTop { get; set; } = double.NaN;
+
+        /// <summary>
+        /// Set by ReflectorSettings.AddRememberedDevice when the device had no ids to be remembered by.
+        /// </summary>
+        public bool UnableToAddToRememberedDevicesPreviously { get; internal set; }
 
         #region Constructor
 
@@ -1045,6 +1101,24 @@ namespace Reflector {
 
         #region Enums
 
+        public enum CastDeviceRatio {
+            None,
+            NonCastDevice,
+            CastDevice4by3,
+            CastDevice3by2,
+            CastDevice16by9,
+            CastDevice16by10,
+            CastDevice5by3
+        }
+
+        public enum PromptResults {
+            NotYetPrompted,
+            ApprovedAndShown,
+            ApprovedAndHidden,
+            Disconnected,
+            InvalidCertificate
+        }
+
         /// <summary>
         /// Members are numbered implicitly in declaration order, so inserting one shifts the
         /// numeric value of every member after it.
@@ -1092,7 +1166,7 @@ namespace Reflector {
             FullyConnected,
             StreamingAudio,
             Mirroring,
-            StreamingVideo
+            StreamingVideo, Connected, NotConnected
         }
 
         // Enum deviceType

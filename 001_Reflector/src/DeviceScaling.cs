@@ -97,5 +97,15 @@ namespace Reflector
         {
             return "Name: " + Name;
         }
+
+        /// <summary>
+        /// The same numbers as the wrapper's scale modes, so the two cast to each other.
+        /// </summary>
+        public enum Scalings
+        {
+            StretchToFit = (int)RFServerWrapper.RFWinLayoutScaleMode.eFillScreen,
+            ActualSize = (int)RFServerWrapper.RFWinLayoutScaleMode.eDefaultSize,
+            HalfSize = (int)RFServerWrapper.RFWinLayoutScaleMode.eBestForRetina
+        }
     }
 }

@@ -74,6 +74,9 @@ namespace RFServerWrapper
         public void BeginTransaction() { }
         public void EndTransaction() { }
 
+        // The stand-in's licence check refuses every key.
+        public bool CheckLicenseKey(string key) { return false; }
+
         // The stand-in finds no settings of an earlier version to import.
         public bool CanMigrateFromRF2() { return false; }
         public void MigrateFromRF2() { }

@@ -45,6 +45,17 @@ namespace SquirrelsWPFObjects
             WriteText(TRIALSTARTFILENAME, trialStart.HasValue ? trialStart.Value.ToString("o", CultureInfo.InvariantCulture) : null);
         }
 
+        /// <summary>The stored trial start, or null when none is stored or it can't be read.</summary>
+        public static DateTime? GetTrialStart()
+        {
+            DateTime trialStart;
+            if (DateTime.TryParse(ReadText(TRIALSTARTFILENAME), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out trialStart))
+            {
+                return trialStart;
+            }
+            return null;
+        }
+
         /// <summary>A stored value, or null; secure values are kept encrypted for this machine.</summary>
         public static string GetStoredValueForKey(string key, bool useSecure)
         {
