@@ -19,7 +19,7 @@ namespace Reflector
         private WinDTReceiverOnscreenCodePosition Position = new WinDTReceiverOnscreenCodePosition();
         private Forms.Screen Screen;
 
-        public OnScreenWindow(string onScreenCode, Forms.Screen screen)
+        public OnScreenWindow(string onScreenCode, Forms.Screen screen = null)
         {
             InitializeComponent();
 

@@ -743,7 +743,7 @@ namespace Reflector
             {
                 if (item.Tag != null && item.Tag.GetType() == typeof(DeviceScaling.Scalings))
                 {
-                    if ((DeviceScaling.Scalings)item.Tag == ReflectorSettings.DefaultScale)
+                    if ((DeviceScaling.Scalings)item.Tag == (DeviceScaling.Scalings)ReflectorSettings.DefaultScale)
                     {
                         DefaultScaleComboBox.SelectedItem = item;
                         break;
@@ -1141,7 +1141,7 @@ namespace Reflector
                 }
             }
 
-            DeviceScaling.Scalings defaultScale = ReflectorSettings.DefaultScale;
+            DeviceScaling.Scalings defaultScale = (DeviceScaling.Scalings)ReflectorSettings.DefaultScale;
             if (DefaultScaleComboBox.SelectedItem != null && DefaultScaleComboBox.SelectedItem.GetType() == typeof(ComboBoxItem))
             {
                 if (((ComboBoxItem)DefaultScaleComboBox.SelectedItem).Tag != null && ((ComboBoxItem)DefaultScaleComboBox.SelectedItem).Tag.GetType() == typeof(DeviceScaling.Scalings))
@@ -1266,7 +1266,7 @@ namespace Reflector
                 ReflectorSettings.DefaultResolutionValueChanged = true;
             }
 
-            if (ReflectorSettings.DefaultScale != defaultScale)
+            if ((DeviceScaling.Scalings)ReflectorSettings.DefaultScale != defaultScale)
             {
                 ReflectorSettings.DefaultScaleValueChanged = true;
             }
@@ -1351,7 +1351,7 @@ namespace Reflector
             ReflectorSettings.AlwaysOnTop = alwaysOnTop;
             ReflectorSettings.CustomBaseAudioPort = customBaseAudioPort;
             ReflectorSettings.DefaultResolution = defaultResolution;
-            ReflectorSettings.DefaultScale = defaultScale;
+            ReflectorSettings.DefaultScale = (RFServerWrapper.RFWinLayoutScaleMode)defaultScale;
             ReflectorSettings.DisableAirPlay = disableAirPlay;
             ReflectorSettings.DisableChromecast = disableChromecast;
             ReflectorSettings.DisableMiracast = disableMiracast;

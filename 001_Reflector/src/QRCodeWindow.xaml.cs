@@ -6,7 +6,6 @@ using SquirrelsWPFControls;
 using Squirrels;
 using SquirrelsWPFObjects;
 using System.Windows.Interop;
-using Reflector.Resources;
 
 namespace Reflector
 {

@@ -8,7 +8,6 @@ using SquirrelsWPFControls;
 using Squirrels;
 using SquirrelsWPFObjects;
 using System.Windows.Interop;
-using Reflector.Resources;
 
 namespace Reflector
 {
