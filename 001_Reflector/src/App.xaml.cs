@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using SquirrelsWPFObjects;
 using SquirrelsWPFControls;
 using SquirrelsWPFUpdater;
+using Unosquare.FFME;
 using Reflector.Properties;
 
 namespace Reflector
@@ -41,11 +42,16 @@ namespace Reflector
         
         internal static SolidColorBrush BrandingBrush = null;
 
+        /// <summary>
+        /// Chooses the resource culture before any window loads, so every localized string comes
+        /// out in one language. The debug config key overrides the registry localization flag.
+        /// </summary>
         public App()
         {
             bool showDebugMenu = false;
             string showDebugMenuString = System.Configuration.ConfigurationManager.AppSettings.Get("ShowDebugMenuOptions");
-            // A missing or unparseable setting leaves the debug menu off.
+            // A missing or unparsable ShowDebugMenuOptions value counts as false rather than
+            // stopping startup.
             if (!SquirrelsWPFExtendedFunctionality.TryParseBool(showDebugMenuString, out showDebugMenu))
             {
                 showDebugMenu = false;
@@ -54,8 +60,9 @@ namespace Reflector
             if (showDebugMenu)
             {
                 SquirrelsSettings.AppName = App.APPNAME;
-                // In debug mode the culture comes from config. An invalid culture name throws, and
-                // the catch leaves Resources.Culture as it was.
+                // An invalid LocationCode makes the CultureInfo constructor throw. The empty catch
+                // keeps the culture it had, so a bad config value cannot stop the app from
+                // starting.
                 if (!string.IsNullOrEmpty(ReflectorConfigSettings.LocationCode))
                 {
                     try
@@ -83,40 +90,9 @@ namespace Reflector
 
             // "#188CF9" becomes an opaque colour with R=24, G=140, B=249 (alpha 255).
             BrandingBrush = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString(App.BRANDINGCOLOR));
-        }
-
-        private void Application_Startup(object sender, StartupEventArgs e)
-        {
-            SquirrelsWPFObjects.SquirrelsSettings.AppName = App.APPNAME;
-            SquirrelsWindowsEnvironment.AppCurrent = System.Windows.Application.Current;
-            // This needs a GuidAttribute on the executing assembly. Without one, GetValue(0)
-            // throws during startup.
-            SquirrelsWindowsEnvironment.AppGuid = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString();
-            SquirrelsWindowsEnvironment.AppName = App.APPNAME;
-            SquirrelsWindowsEnvironment.AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            SquirrelsWindowsEnvironment.LogStartup = ReflectorConfigSettings.LogStartup;
-            // The same GUID appears in both bare and braced form. Each spelling is a separate
-            // entry.
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("7FDECF70-A30E-4736-9819-586B35F28652", "Reflector 2", "Reflector2"));
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("{7FDECF70-A30E-4736-9819-586B35F28652}", "Reflector 2", "Reflector2"));
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("{E79BB2CD-7644-4543-A180-117F91C2441D}", "Reflector 2", "Reflector2"));
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("72C37D03-61B4-4927-9405-BD71CBFDAF45", "Reflector 3", "Reflector3"));
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("1C9E4918-E000-43BD-8839-70FAB2CAE306", APPNAME, APPSHORTNAME));
-            SquirrelsWindowsEnvironment.AltApps.Add(new InstalledApp("27877461-1C7F-4B41-A844-21DDC4183B3D", "ClassHub Teacher", "ClassHubTeacher"));
-
-            // This runs only after LogStartup and the other environment values above have been
-            // set.
-            SquirrelsWindowsEnvironment.ClearStartupLog();
-            
-            // The return value is ignored. Callers read App.AllowToOpen instead, and MainWindow is
-            // still created through StartupUri.
-            CheckForOtherOpenInstances();
-        }
-
-        private void Application_SessionEnding(object sender, SessionEndingCancelEventArgs e)
-        {
-            SquirrelsCommonLogger.WriteLine("[UX] [App] Detected application session ending.  Closing.");
-            Reflector.MainWindow.CloseBecauseOfAppSessionEnding();
+            // FFME loads the FFmpeg libraries from this folder, so they must be shipped beside the
+            // executable.
+            Library.FFmpegDirectory = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         private static void UpdaterInstance_InstallingUpdate(object sender, RoutedEventArgs e)
@@ -155,6 +131,11 @@ namespace Reflector
             System.Windows.Application.Current.Shutdown();
         }
 
+        /// <summary>
+        /// Writes every exception in the InnerException chain to a timestamped log, then shows a
+        /// modal error window. It does nothing for null input, or when 3 error windows are already
+        /// open.
+        /// </summary>
         private void GracefullyHandleException(Exception exception)
         {
             if (exception == null)
@@ -162,6 +143,8 @@ namespace Reflector
                 return;
             }
 
+            // Limits nested error dialogs. Each ShowDialog runs its own message loop, so further
+            // dispatcher exceptions can re-enter here while a dialog is still open.
             if (OpenExceptionMessageCount >= MAXOPENEXCEPTIONMESSAGECOUNT)
             {
                 return;
@@ -253,53 +236,6 @@ namespace Reflector
             return !result;
         }
 
-        internal static bool CheckForUpdates()
-        {
-            // The updater is built once and kept in statics, so the InstallingUpdate handler is
-            // attached only once.
-            if (!UpdaterInitialized)
-            {
-                string updateUrl = null;
-                string updateCheckUrl = null;
-
-                // The feed is chosen by operating-system bitness, not by process bitness.
-                if (SquirrelsWindowsEnvironment.Is64BitOs)
-                {
-                    updateUrl = "https://updates.vendor.example/ReflectorTeacher/Windows/ReflectorTeacher-64.xml";
-                    updateCheckUrl = "https://updates.vendor.example/ReflectorTeacher/Windows/updateCheck64";
-                }
-                else
-                {
-                    updateUrl = "https://updates.vendor.example/ReflectorTeacher/Windows/ReflectorTeacher-32.xml";
-                    updateCheckUrl = "https://updates.vendor.example/ReflectorTeacher/Windows/updateCheck32";
-                }
-
-                var thisAssembly = System.Reflection.Assembly.GetEntryAssembly();
-
-                UpdaterInstance = new SquirrelsUpdater(updateUrl, thisAssembly, true, updateCheckUrl, GetIcon());
-                // The updater leaves closing to the app. The InstallingUpdate handler closes the
-                // main window.
-                UpdaterInstance.AppWillHandleClosing = true;
-
-                UpdaterInstance.InstallingUpdate += UpdaterInstance_InstallingUpdate;
-
-                UpdaterInitialized = true;
-            }
-
-            bool result = false;
-            try
-            {
-                result = UpdaterInstance.CheckForUpdates();
-            }
-            catch (Exception ex)
-            {
-                Squirrels.Logger.P("[UX] [Update] Unable to check for update. Exception: " + ex.Message);
-                result = false;
-            }
-
-            return result;
-        }
-
         internal static string GetHelpUrl()
         {
             return HELPURL;
@@ -313,16 +249,6 @@ namespace Reflector
                 CachedIcon = GetProductVariantImageSource("Icon.ico");
             }
             return CachedIcon;
-        }
-
-        internal static ImageSource GetProductVariantImageSource(string path)
-        {
-            if (string.IsNullOrWhiteSpace(path))
-            {
-                return null;
-            }
-
-            return BitmapFrame.Create(new Uri("pack://application:,,,/" + Assembly.GetExecutingAssembly().GetName().Name + ";component/Resources/Product-Variants/Reflector Teacher/" + path, UriKind.RelativeOrAbsolute));
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Net.NetworkInformation;
 using System.Diagnostics;
-using Reflector.Resources;
 using System.Security.Principal;
 using System.Windows.Threading;
 using System.Drawing;
@@ -17,15 +16,11 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Management;
 using SquirrelsWPFObjects;
-using SquirrelsWPFObjects.FileWatchers;
 using System.Web.Script.Serialization;
 using System.IO;
 using Squirrels;
 using System.Runtime;
 using System.Diagnostics.CodeAnalysis;
-using Washington.Windows;
-using ffme.win.Primitives;
-using ffme.win;
 
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
 using Rectangle = System.Drawing.Rectangle;
@@ -154,23 +149,9 @@ namespace Reflector
             DittoMainWindowInstance.SetSignageIsOffline(isOffline);
         }
 
-        private void ShowHelp()
-        {
-            Process.Start(App.GetHelpUrl());
-        }
-
-        internal void ShowMenu()
-        {
-            ShowMenu(false);
-        }
-
-        internal void ShowMenu(bool keepMinimized)
-        {
-        }
-
         private void ShowOnscreenCodeWindow(string onscreenCode)
         {
-            if (OnscreenCodeWindowInstance == null)
+            if (OnScreenWindowInstance == null)
             {
                 // The code window opens on the same screen as the main Ditto window when there is
                 // one; null is passed otherwise.
@@ -180,24 +161,24 @@ namespace Reflector
                     screen = DittoMainWindowInstance.CurrentScreen;
                 }
 
-                OnscreenCodeWindowInstance = new DittoOnscreenCodeWindow(onscreenCode, screen);
+                OnScreenWindowInstance = new OnScreenWindow(onscreenCode, screen);
                 if (IsVisible == true)
                 {
-                    OnscreenCodeWindowInstance.Owner = this;
+                    OnScreenWindowInstance.Owner = this;
                 }
 
-                OnscreenCodeWindowInstance.Closed += OnscreenCodeWindowInstance_Closed;
+                OnScreenWindowInstance.Closed += OnScreenWindowInstance_Closed;
             }
             else
             {
                 // A window that already exists only gets the new code, keeping its owner and
                 // screen.
-                OnscreenCodeWindowInstance.SetCode(onscreenCode);
+                OnScreenWindowInstance.SetCode(onscreenCode);
             }
 
             // Topmost and Show run in both branches so a hidden or covered window is brought back.
-            OnscreenCodeWindowInstance.Topmost = true;
-            OnscreenCodeWindowInstance.Show();
+            OnScreenWindowInstance.Topmost = true;
+            OnScreenWindowInstance.Show();
         }
 
         internal void ShowQuickConnectWindow()
@@ -245,15 +226,8 @@ namespace Reflector
             QuickConnectWindowInstance.Show();
 
             // Tell core
+            // The server is told the window is open only after it has been shown.
             ServerWrapper.SetShowQuickConnectWindow(true);
-        }
-
-        private void ShowSettingsButtonContextMenu()
-        {
-            if (SettingsButton.ContextMenu.IsOpen == false)
-            {
-                SettingsButton.ContextMenu.IsOpen = true;
-            }
         }
 
         private void StartCloseHangTimer()
@@ -289,6 +263,7 @@ namespace Reflector
             // If this instance of the app was manually deployed with a pre-generated pairing code + token, start pairing with those values
             if (CheckIfNeedToPairWithPreGeneratedInfo())
             {
+                InProcessOfFirstTimePairing = false;
                 return;
             }
 
@@ -327,6 +302,7 @@ namespace Reflector
                 airplayPassword = null;
             }
 
+            // The server starts with the stored broadcast name, password and default resolution.
             ServerWrapper.NativeRun(broadcastName, airplayPassword, ReflectorSettings.DefaultResolution);
         }
 
@@ -340,29 +316,6 @@ namespace Reflector
             Logger.I(TAG, "[UX] [CLOSE] Stopping close hang timer");
 
             CloseHangTimer.Stop();
-        }
-
-        private void StoreStateOfBroadcastNetworkInterfaces()
-        {
-            // The map is rebuilt each time, so interfaces that vanished are dropped; with no
-            // network it stays empty.
-            BroadcastNetworkInterfaceStates = new Dictionary<string, OperationalStatus>();
-            
-            if (NetworkInterface.GetIsNetworkAvailable() == true)
-            {
-                foreach (NetworkInterface network in NetworkInterface.GetAllNetworkInterfaces())
-                {
-                    if (CheckIfValidBroadcastInterface(network) == true)
-                    {
-                        //Store the current state in our dictionary
-                        if (BroadcastNetworkInterfaceStates.ContainsKey(network.Id) == true)
-                        {
-                            BroadcastNetworkInterfaceStates.Remove(network.Id);
-                        }
-                        BroadcastNetworkInterfaceStates.Add(network.Id, network.OperationalStatus);
-                    }
-                }
-            }
         }
 
         private void ToggleDeviceIsEmphasized(int index, bool updateServer)
@@ -388,85 +341,11 @@ namespace Reflector
             if (updateServer == true)
             {
                 // Update server
+                // The server flag is flipped from the value the server reports, not from the local
+                // IsDeviceEmphasized.
                 bool emphasized = !ServerWrapper.GetClientEmphasized(index);
                 ServerWrapper.SetClientEmphasized(index, emphasized);
             }
-        }
-
-        private Device UpdateDeviceWithClientInfo(RFServerWrapper.RFWinClientConnection clientConnection, Device.DeviceStates? deviceState)
-        {
-            Device existingDevice = null;
-
-            bool refreshConnectedDevices = true;
-
-            // New client indexes must be accepted by AttemptToConnectDevice before any state is
-            // applied; a rejected client yields null and is not tracked.
-            if (ConnectedDevices != null && ConnectedDevices.ContainsKey(clientConnection.Index) == false)
-            {
-                // Attempt to add new device
-                if (AttemptToConnectDevice(clientConnection) == false)
-                {
-                    return null;
-                }
-            }
-
-            if (existingDevice == null)
-            {
-                // Re-checks the dictionary through the static property, which also returns false
-                // when the main window or its device map is null, so a null map ends here with
-                // null instead of throwing.
-                if (HasConnectedDevices == true)
-                {
-                    existingDevice = ConnectedDevices[clientConnection.Index];
-                }
-                else
-                {
-                    return null;
-                }
-
-                existingDevice.Client = clientConnection;
-            }
-
-            // Update state
-            if (deviceState != null)
-            {
-                existingDevice.DeviceState = deviceState.Value;
-            }
-
-            // Track if switching to Frameless or Framefull
-            if (existingDevice.Client.OldDeviceType != existingDevice.Client.DeviceType)
-            {
-                // A change between two types that are both not 0x40000000 leaves
-                // SwitchForFrameLessContent as it was.
-                if (((uint)existingDevice.Client.DeviceType == 0x40000000)
-                 || ((uint)existingDevice.Client.OldDeviceType == 0x40000000))
-                {
-                    if ((uint)existingDevice.Client.DeviceType == 0x40000000)
-                    {
-                        // To Frameless
-                        existingDevice.SwitchForFrameLessContent = true;
-                    }
-                    else
-                    {
-                        // To Framefull
-                        existingDevice.SwitchForFrameLessContent = false;
-                    }
-                }
-
-                // Stored after the comparison so the same change is not seen again on the next
-                // update.
-                existingDevice.Client.OldDeviceType = existingDevice.Client.DeviceType;
-            }
-
-            // Refresh
-            RefreshConnectedDevicesList();
-
-            if (refreshConnectedDevices == true)
-            {
-                return existingDevice;
-            }
-
-            return null;
         }
 
         /// <summary>
@@ -493,12 +372,16 @@ namespace Reflector
         {
             // Both quick connect displays are enabled and given the same text, so they always
             // agree.
+            // If we don't have any network interfaces, just show the disconnected message
             if (NetworkInterface.GetIsNetworkAvailable() == true)
             {
                 QuickConnectDisplay.IsEnabled = true;
                 QuickConnectDisplayCHT.IsEnabled = true;
 
+                // The remote display is only sent a real code. In the disconnected branch it keeps
+                // whatever code it had before.
                 QuickConnectCode = ServerWrapper.GetQuickConnectCode();
+                ServerWrapper.UpdateRemoteDisplayQuickConnectCode(QuickConnectCode);
             }
             else
             {
@@ -512,31 +395,6 @@ namespace Reflector
 
             QuickConnectDisplay.Code = QuickConnectCode;
             QuickConnectDisplayCHT.Code = QuickConnectCode;
-        }
-
-        private void UpdateRenderers()
-        {
-            // Only the classic renderer needs the per-window update.
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            // Async to avoid mouse block
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(delegate
-            {
-                try
-                {
-                    foreach (DeviceWindow device in DeviceWindow.OpenDeviceWindows.Values)
-                    {
-                        ServerWrapper.RendererUpdate(device.Device.ClientIndex);
-                    }
-                }
-                catch (Exception e)
-                {
-                    Logger.I(TAG, "Exception updating renderers: " + e.Message);
-                }
-            }));
         }
 
         #endregion
@@ -602,10 +460,6 @@ namespace Reflector
 
         /*--------------------------------------------------*/
         #region CALLBACK METHODS
-
-        private static void AsyncDelegateDidCallback(IAsyncResult obj)
-        {
-        }
 
         #endregion
 
@@ -741,165 +595,6 @@ namespace Reflector
             }
         }
 
-        internal static void CloseConnection(int index, bool disconnectCameFromCore)
-        {
-            CloseConnection(index, disconnectCameFromCore, null, null);
-        }
-
-        internal static void CloseConnection(int index, bool disconnectCameFromCore, Device device, DeviceWindow deviceWindow)
-        {
-            Logger.I(TAG, "[UX] Closed connection " + index + (device == null ? "" : ": " + device.Name));
-
-            bool refreshWindowsList = false;
-
-            // Closing runs in a fixed order: drop the window from the open and webcam maps, close
-            // the window, drop the device, then tell the core. Each step checks its map so a
-            // repeated close for the same index does nothing harmful.
-            if (DeviceWindow.OpenDeviceWindows != null
-             && DeviceWindow.OpenDeviceWindows.ContainsKey(index) == true)
-            {
-                if (deviceWindow == null)
-                {
-                    deviceWindow = DeviceWindow.OpenDeviceWindows[index];
-                }
-
-                // A caller may pass only the index; device and window are then filled in from the
-                // open-window map, and later from the connected-device map.
-                if (device == null
-                 && deviceWindow != null)
-                {
-                    device = deviceWindow.Device;
-                }
-
-                // A device of type 0x00040000 hides the header webcam-on image when its window
-                // goes away.
-                if (device != null
-                 && device.Client != null
-                 && (uint)device.Client.DeviceType == 0x00040000)
-                {
-                    MainWindowInstance.HeaderWebcamButtonWebcamOnImage.Visibility = Visibility.Hidden;
-                }
-
-                // The layout only needs redoing when a visible window closes and other windows
-                // remain; the count still includes this window here, so "more than one" means at
-                // least one stays.
-                if (deviceWindow != null
-                 && deviceWindow.IsVisible == true
-                 && DeviceWindow.OpenDeviceWindows.Count > 1)
-                {
-                    refreshWindowsList = true;
-                }
-
-                DeviceWindow.OpenDeviceWindows.Remove(index);
-            }
-
-            if (device != null
-             && device.DeviceCategory == Device.DeviceCategories.Webcam
-             && DeviceWindow.WebcamWindows != null
-             && DeviceWindow.WebcamWindows.ContainsKey(index) == true)
-            {
-                if (deviceWindow == null)
-                {
-                    deviceWindow = DeviceWindow.WebcamWindows[index];
-                }
-
-                DeviceWindow.WebcamWindows.Remove(index);
-            }
-
-            if (deviceWindow != null)
-            {
-                deviceWindow.CloseConnection();
-                deviceWindow = null;
-            }
-
-            if (HasConnectedDevices == true
-                && MainWindowInstance.ConnectedDevices.ContainsKey(index) == true)
-            {
-                if (device == null)
-                {
-                    device = MainWindowInstance.ConnectedDevices[index];
-                }
-
-                MainWindowInstance.ConnectedDevices.Remove(index);
-            }
-
-            // When the core reported the disconnect it already dropped the client, so the core is
-            // only told to remove connections for closes started on this side.
-            if (disconnectCameFromCore == false)
-            {
-                // Debug devices have no core connection to remove.
-                if (device == null || device.IsDebugDevice == false)
-                {
-                    bool shouldDisconnect = true;
-
-                    // The closing flag is read under its lock so a close started during shutdown
-                    // does not call into a core that is being torn down.
-                    lock (MainWindowInstance.IsReflectorClosingLock)
-                    {
-                        if (IsReflectorClosing == true)
-                        {
-                            shouldDisconnect = false;
-                        }
-                    }
-
-                    if (shouldDisconnect == true)
-                    {
-                        ServerWrapper.RemoveAllConnectionsForClient(index);
-                    }
-                }
-            }
-
-            // Matched by reference or by client index, since the stored device may be a different
-            // object for the same client.
-            if (MainWindowInstance.PreviouslySelectedDevice != null && device != null)
-            {
-                if (MainWindowInstance.PreviouslySelectedDevice == device
-                    || MainWindowInstance.PreviouslySelectedDevice.ClientIndex == device.ClientIndex)
-                {
-                    MainWindowInstance.PreviouslySelectedDevice = null;
-                }
-            }
-
-            device = null;
-
-            // No Clients Left
-            if (HasConnectedDevices == false)
-            {
-                if (MainWindowInstance.IsFullScreen)
-                {
-                    MainWindowInstance.SetFullScreenIsOpen(false);
-                }
-
-                MainWindowInstance.UpdateDimmer(true);
-
-                if (MainWindowInstance.DittoMainWindowInstance != null)
-                {
-                    MainWindowInstance.DittoMainWindowInstance.RefreshSignageAsync();
-                }
-            }
-
-            // Update windows list if device window was closed, but others are still open
-            if (refreshWindowsList == true)
-            {
-                UpdateDeviceWindowLayout(true);
-            }
-
-            // Runs on every close, including ones where no map held the index.
-            MainWindowInstance.RefreshConnectedDevicesList();
-        }
-
-        internal static void CloseBecauseOfAppSessionEnding()
-        {
-            MainWindowInstance.CloseReflector();
-        }
-
-        internal static void CloseBecauseOfUpdating()
-        {
-            Logger.I(TAG, "[UX] [Update] [CLOSE] Closing because of installing an update");
-
-            MainWindowInstance.CloseReflector();
-        }
-
         internal static bool GetAlwaysOnTop()
         {
             if (ReflectorConfigSettings.DisableAlwaysOnTop == true)
@@ -916,7 +611,7 @@ namespace Reflector
             return MainWindowInstance.MainContextMenu;
         }
 
-        private static string GetDisplayName()
+        internal static string GetDisplayName()
         {
             string displayName = ReflectorSettings.BroadcastName;
 
@@ -1063,23 +758,6 @@ namespace Reflector
             return ServerWrapper.GetDittoPairingCode();
         }
 
-        internal static string GetKVStoreValue(string key, bool useSecure)
-        {
-            // Returns null for an empty key or when the core wrapper does not exist, the same as a
-            // missing value.
-            if (string.IsNullOrEmpty(key) == true)
-            {
-                return null;
-            }
-
-            if (ServerWrapper == null)
-            {
-                return null;
-            }
-
-            return ServerWrapper.GetValueFromSQKVStore(key, useSecure);
-        }
-
         internal static void LogAlertDisplayStatus(string alertId, bool didAlertGetDisplayed, string intendedShowTimeInGMTEpoch, RFServerWrapper.WinDTAlertDisplayScreenState screenState, string notes, string identifier, string title, RFServerWrapper.WinDTAlertSeverity severity, string description, string instruction, string expirationTimeString)
         {
             DateTime now = DateTime.Now;
@@ -1214,16 +892,6 @@ namespace Reflector
             return ServerWrapper.PairWithOrganizationDeploymentCode(orgId, deploymentCode, room, deviceName);
         }
 
-        internal static void PauseVideo(Device device)
-        {
-            MainWindowInstance.PauseVideoForDevice(device);
-        }
-
-        internal static void PlayVideo(Device device)
-        {
-            MainWindowInstance.PlayVideoForDevice(device);
-        }
-
         internal static void RefreshDittoNetworkProperties(bool overrideChangeComparison)
         {
             ServerWrapper.RefreshDittoNetworkProperties(overrideChangeComparison);
@@ -1234,133 +902,6 @@ namespace Reflector
             // Runs on the UI thread and waits for it, so the renderer is destroyed before this
             // returns.
             Application.Current.Dispatcher.Invoke(new Action(delegate { ServerWrapper.RendererDestroy(clientIndex); }));
-        }
-
-        internal static void RendererDumpDirectX()
-        {
-            // Calls gated on the classic renderer do nothing, or return false, when another
-            // renderer is in use.
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            ServerWrapper.RendererDumpDirectX();
-        }
-
-        internal static void RendererLock(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            ServerWrapper.RendererLock(client);
-        }
-
-        internal static void RendererMirroringForceRebuild(int clientIndex)
-        {
-            ServerWrapper.RendererMirroringForceRebuild(clientIndex);
-        }
-
-        internal static IntPtr RendererMirroringGetBackBuffer(int clientIndex)
-        {
-            // Stays IntPtr.Zero if the core does not set a buffer.
-            IntPtr buffer = IntPtr.Zero;
-            ServerWrapper.RendererMirroringGetBackBuffer(clientIndex, ref buffer);
-            return buffer;
-        }
-
-        internal static bool RendererMirroringGetBackBufferDirty(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return false;
-            }
-
-            return ServerWrapper.RendererMirroringGetBackBufferDirty(client);
-        }
-
-        internal static bool RendererMirroringRender(int clientIndex)
-        {
-            return ServerWrapper.RendererMirroringRender(clientIndex);
-        }
-
-        internal static void RendererMirroringRequestRender(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            ServerWrapper.RendererMirroringRequestRender(client);
-        }
-
-        internal static bool RendererMirroringSetAdapterPoint(int clientIndex, int xPoint, int yPoint)
-        {
-            return ServerWrapper.RendererMirroringSetAdapterPoint(clientIndex, xPoint, yPoint);
-        }
-
-        internal static bool RendererMirroringSetSize(int clientIndex, int width, int height)
-        {
-            return ServerWrapper.RendererMirroringSetWindowSize(clientIndex, width, height);
-        }
-
-        internal static void RendererUnlock(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            ServerWrapper.RendererUnlock(client);
-        }
-
-        internal static void RendererVideoForceRebuild(int clientIndex)
-        {
-            ServerWrapper.RendererVideoForceRebuild(clientIndex);
-        }
-
-        internal static IntPtr RendererVideoGetBackBuffer(int clientIndex)
-        {
-            IntPtr buffer = IntPtr.Zero;
-            ServerWrapper.RendererVideoGetBackBuffer(clientIndex, ref buffer);
-            return buffer;
-        }
-
-        internal static bool RendererVideoGetBackBufferDirty(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return false;
-            }
-
-            return ServerWrapper.RendererVideoGetBackBufferDirty(client);
-        }
-
-        internal static bool RendererVideoRender(int clientIndex)
-        {
-            return ServerWrapper.RendererVideoRender(clientIndex);
-        }
-
-        internal static void RendererVideoRequestRender(RFServerWrapper.RFWinClientConnection client)
-        {
-            if (App.UseClassicRenderer == false)
-            {
-                return;
-            }
-
-            ServerWrapper.RendererVideoRequestRender(client);
-        }
-
-        internal static bool RendererVideoSetAdapterPoint(int clientIndex, int xPoint, int yPoint)
-        {
-            return ServerWrapper.RendererVideoSetAdapterPoint(clientIndex, xPoint, yPoint);
-        }
-
-        internal static bool RendererVideoSetSize(int clientIndex, int width, int height)
-        {
-            return ServerWrapper.RendererVideoSetWindowSize(clientIndex, width, height);
         }
 
         #endregion

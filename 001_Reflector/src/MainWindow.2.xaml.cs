@@ -160,6 +160,10 @@ namespace Reflector
 
 		void ReflectorMainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			// Once CloseReflector has started, the window's own Close() call comes back through
+			// this handler; returning early keeps that call from asking the user again or hiding
+			// the menu.
+			if (IsReflectorClosing == true) return;
 			// Confirmation is asked only when devices are connected and closing has not been
 			// pre-authorised through AllowToClose.
 			if (AllowToClose == false && ConnectedDevices != null && ConnectedDevices.Count > 0)
@@ -172,6 +176,7 @@ namespace Reflector
 					confirmClosePromptWindow.Owner = this;
 				}
 				bool? confirmCloseResult = confirmClosePromptWindow.ShowDialog();
+				// Closing the dialog without choosing (null) is treated the same as Cancel.
 				if (confirmCloseResult != true)
 				{
 					e.Cancel = true;
@@ -265,8 +270,11 @@ namespace Reflector
 			DeviceWindow.GetScreens();
 			if (App.UseClassicRenderer == true)
 			{
+				// A longer first delay is used only when a display was added; it is chosen inside
+				// FixRenderers (3 s instead of 1 s).
 				FixRenderers(true, NumberOfDisplays > oldNumberOfDisplays);
 			}
+			RefreshDittoMirroringConnectionInfoWindows();
 		}
 
 
@@ -365,19 +373,6 @@ namespace Reflector
 			}
 		}
 
-
-		void CheckDisplaySizesTimer_Tick(object sender, EventArgs e)
-		{
-			// Compares against the area stored by the last CheckDisplaySizes; once that call
-			// refreshes it, later ticks do nothing until the work area changes again.
-			if (PrimaryScreenWorkingArea != System.Windows.Forms.Screen.PrimaryScreen.WorkingArea)
-			{
-				System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
-				DispatcherPriority priority = System.Windows.Threading.DispatcherPriority.Background;
-				Action action = () => { CheckDisplaySizes(); DeviceWindow.GetScreens(); };
-				dispatcher.BeginInvoke((Delegate)action, priority);
-			}
-		}
 
 		void CheckPassedCommandLineArgsTimer_Tick(object sender, EventArgs e)
 		{
@@ -486,12 +481,13 @@ namespace Reflector
 					{
 						foreach (DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values)
 						{
-							// Only the first visible device window is activated.
 							if (deviceWindow.Device.ClientIsVisible == true)
 							{
 								deviceWindow.Activate();
 								showMainWindow = false;
 								Logger.V("[UX] [CMD] Device window shown");
+								// Only the first visible device window is activated; activating
+								// them all would leave focus on whichever came last.
 								break;
 							}
 						}
@@ -535,22 +531,10 @@ namespace Reflector
 			ServerWrapper.RestartBroadcast();
 		}
 
-		void UpdateDeviceWindowLayoutTimer_Tick(object sender, EventArgs e)
-		{
-			UpdateDeviceWindowLayoutTimer.Stop();
-			// The force flag is read and cleared before the layout starts, so a request that
-			// arrives during the layout sets it again for the next run.
-			bool forceArrange = UpdateDeviceWindowLayoutForceArrange;
-			UpdateDeviceWindowLayoutForceArrange = false;
-			UpdateDeviceWindowLayoutAsyncDelegate updateDeviceWindowLayoutAsyncDelegate = UpdateDeviceWindowLayoutDoLayout;
-			// The layout runs on a thread-pool thread; the delegate is passed as state so the
-			// callback can reach it.
-			updateDeviceWindowLayoutAsyncDelegate.BeginInvoke(forceArrange, new AsyncCallback(AsyncDelegateDidCallback), updateDeviceWindowLayoutAsyncDelegate);
-		}
-
 
 		void UpdateRenderersTimer_Tick(object sender, EventArgs e)
 		{
+			// The timer is left running when the classic renderer is off, but it does no work.
 			if (App.UseClassicRenderer == false)
 			{
 				return;
@@ -601,6 +585,7 @@ namespace Reflector
 
 		bool AttemptToConnectDevice(RFServerWrapper.RFWinClientConnection clientConnection)
 		{
+			if (IsReflectorClosing == true) return false;
 			Device device = null;
 			// A client index that is already connected or waiting on a prompt only gets its info
 			// refreshed, and it is not reported as a new connection.
@@ -609,6 +594,8 @@ namespace Reflector
 				UpdateDeviceWithClientInfo(clientConnection, null);
 				return false;
 			}
+			// The client id and device type must be refreshed before the Device is built from this
+			// connection, because the Device reads them.
 			clientConnection.UpdateClientId();
 			clientConnection.UpdateClientDeviceType();
 			device = new Device(clientConnection);
@@ -616,7 +603,7 @@ namespace Reflector
 			// This device type starts at half scale.
 			if (clientConnection.DeviceType == 262144)
 			{
-				device.Scaling = DeviceScaling.Scalings.HalfSize;
+				device.Scaling = (RFServerWrapper.RFWinLayoutScaleMode)DeviceScaling.Scalings.HalfSize;
 			}
 			// False means the device is now waiting on a prompt or its connection was closed.
 			if (CheckDeviceSavedStartupVisibility(device, false) == false)
@@ -699,7 +686,7 @@ namespace Reflector
 		bool CheckDeviceSavedStartupVisibility(Device device, bool promptedByCore)
 		{
 			// Webcams and the local display never need approval.
-			if (device.DeviceCategory == DeviceFrame.DeviceCategories.Webcam || device.DeviceCategory == DeviceFrame.DeviceCategories.LocalDisplay)
+			if (device.DeviceCategory == Device.DeviceCategories.Webcam || device.DeviceCategory == Device.DeviceCategories.LocalDisplay)
 			{
 				return true;
 			}
@@ -717,7 +704,7 @@ namespace Reflector
 					// A remembered "disconnect" answer closes the connection right away.
 					case (Device.PromptResults.Disconnected):
 						isPromptedAndApproved = false;
-						CloseConnection(device.ClientIndex, false, device);
+						CloseConnection(device.ClientIndex, false, device, null);
 						break;
 
 					case (Device.PromptResults.ApprovedAndHidden):
@@ -911,6 +898,7 @@ namespace Reflector
 						}
 						else
 						{
+							Logger.V(TAG, "[UX] [NETPROPS] Needs to restart broadcast");
 							restartBroadcast = true;
 							StoreStateOfBroadcastNetworkInterfaces();
 							break;
@@ -918,30 +906,11 @@ namespace Reflector
 					}
 				}
 			}
+			if (restartBroadcast == false)
+			{
+				Logger.V(TAG, "[UX] [NETPROPS] No need to restart broadcast");
+			}
 			return restartBroadcast;
-		}
-
-		bool CheckIfValidBroadcastInterface(NetworkInterface networkInterface)
-		{
-			// Only Ethernet and Wi-Fi adapters carry the broadcast.
-			if (networkInterface.NetworkInterfaceType != NetworkInterfaceType.Ethernet && networkInterface.NetworkInterfaceType != NetworkInterfaceType.Wireless80211)
-			{
-				return false;
-			}
-			try
-			{
-				IPInterfaceProperties ipInterfaceProperties = networkInterface.GetIPProperties();
-				foreach (UnicastIPAddressInformation ipInformation in ipInterfaceProperties.UnicastAddresses)
-				{
-					AddressFamily ipAddressFamily = ipInformation.Address.AddressFamily;
-				}
-			}
-			catch (Exception)
-			{
-				// An adapter whose IP properties cannot be read is treated as unusable.
-				return false;
-			}
-			return true;
 		}
 		#endregion
 	}

@@ -167,143 +167,6 @@ namespace Reflector
             }
         }
 
-        private void CloseReflector()
-        {
-            bool shouldProceed;
-            lock (IsReflectorClosingLock)
-            {
-                if (IsReflectorClosing)
-                {
-                    shouldProceed = false;
-                }
-                else
-                {
-                    // Check and set happen under one lock, so only the first caller runs the
-                    // shutdown sequence; any later or concurrent call returns at once.
-                    _IsReflectorClosing = true;
-                    shouldProceed = true;
-                }
-            }
-
-            if (shouldProceed == false)
-            {
-                return;
-            }
-
-            Logger.P("[UX] [CLOSE] Closing Reflector Teacher");
-
-            // Set before any close step, ahead of the window's own Close call at the end of this
-            // method.
-            AllowToClose = true;
-
-            // close all windows
-            if (OwnedWindows != null && OwnedWindows.Count > 0)
-            {
-                Logger.P("[UX] [CLOSE] Closing owned windows (main window)");
-                foreach (Window childWindow in OwnedWindows)
-                {
-                    try
-                    {
-                        try
-                        {
-                            childWindow.Close();
-                        }
-                        catch (Exception ex)
-                        {
-                            Logger.P("[UX] [CLOSE] Unable to close child window " + childWindow.GetType().ToString() + ". Exception: " + ex.Message);
-                        }
-                    }
-                    finally
-                    {
-                        Logger.P("[UX] [CLOSE] Unable to close some child window.  Can't get info on it.");
-                    }
-                }
-            }
-
-            Logger.P("[UX] [CLOSE] Unregistering user session change");
-            if (UserSessionChangedHandlerRegistered)
-            {
-                SquirrelsWindowsSystemFunctions.UnregisterSessionChangeHandler(this);
-            }
-
-            Logger.P("[UX] [CLOSE] Stopping display checking timer");
-            if (CheckDisplaySizesTimer != null)
-            {
-                CheckDisplaySizesTimer.Stop();
-            }
-
-            if (IsLiveStreaming)
-            {
-                Logger.P("[UX] [CLOSE] Stopping live streaming");
-
-                SetIsLiveStreaming(false, true);
-
-                Logger.P("[UX] [CLOSE] Live streaming stopped");
-
-                // Fixed one-second pause. With live streaming and open connections, this and the
-                // two later sleeps add three seconds in all to shutdown.
-                System.Threading.Thread.Sleep(1000);
-            }
-
-            if (ConnectedDevices != null && ConnectedDevices.Count > 0)
-            {
-                Logger.P("[UX] [CLOSE] Connections still active.  Closing connections");
-                ServerWrapper.RemoveAllConnections();
-                Logger.P("[UX] [CLOSE] Connections closed");
-                Thread.Sleep(1000);
-            }
-
-            // trip and interrupt server thread which will block (but doesn't seem to care to unblock).
-            if (ServerThread != null)
-            {
-                Logger.P("[UX] [CLOSE] Tripping server");
-                ServerWrapper.NativeTrip();
-                Logger.P("[UX] [CLOSE] Server tripped");
-
-                Logger.P("[UX] [CLOSE] Interrupting server thread");
-                ServerThread.Interrupt();
-                Logger.P("[UX] [CLOSE] Server thread interrupted");
-            }
-
-            Logger.P("[UX] [CLOSE] Stopping server");
-            ServerWrapper.NativeStop();
-            Logger.P("[UX] [CLOSE] Server stopped");
-
-            // abort server thread
-            if (ServerThread != null)
-            {
-                Logger.P("[UX] [CLOSE] Aborting server thread");
-                ServerThread.Abort();
-                // Cleared so that no later code sees a thread that has already been aborted.
-                ServerThread = null;
-                Logger.P("[UX] [CLOSE] Server thread aborted");
-            }
-
-            System.Threading.Thread.Sleep(1000);
-
-            // A failure to destroy the native server is only logged, so the window close and app
-            // shutdown still run.
-            try
-            {
-                Logger.P("[UX] [CLOSE] Destroying server");
-                ServerWrapper.NativeDestroy();
-                Logger.P("[UX] [CLOSE] Server destroyed");
-            }
-            catch (Exception ex)
-            {
-                Logger.P("[UX] [CLOSE] Unable to destroy server.  Exception: " + ex.ToString());
-            }
-
-            try
-            {
-                // Exceptions from Close are swallowed so ForceAppShutdown is always reached.
-                Close();
-            }
-            catch { }
-            // end this application
-            ForceAppShutdown();
-        }
-
         void CloseRemotePairingWindow()
         {
             if (RemotePairingWindowInstance != null)
@@ -333,6 +196,8 @@ namespace Reflector
             {
                 return;
             }
+            // Input-only devices are never given a window.
+            if (device.ClientConnectionDeviceType == RFServerWrapper.RFWinClientDeviceTypes.RFWinClientDeviceTypeInputDevice) return;
 
             // see if device window is already open
             bool deviceWindowIsOpen = false;
@@ -370,6 +235,9 @@ namespace Reflector
                 else
                 {
                     // show device
+                    // Windows that must wait for a pixel buffer are created but left hidden until
+                    // a mirroring or video frame exists. A later call shows them through the
+                    // IsLoaded branch below.
                     if (device.WindowShouldWaitForPixelBuffer)
                     {
                         if (device.ClientHasMirroringPixelBuffer || device.ClientHasVideoPixelBuffer)
@@ -468,8 +336,12 @@ namespace Reflector
                 deviceWindow.SetBounds();
             }
 
+            UpdateDimmer(false);
+
             // if full screen, need to set it up agan
-            if (ReflectorSettings.DisplayFullscreen || IsFullScreen)
+            // Fullscreen is reapplied after the new window has been shown, so the connection
+            // window's fullscreen mode still covers it.
+            if (ReflectorSettings.DisplayFullscreen || IsFullScreen || ((DittoMainWindowInstance != null) && (DittoMainWindowInstance.GetDittoConnectionWindowIsFullscreen() == true)))
             {
                 // Posted at Background priority, so full screen is set up again only after pending
                 // layout and render work has run.
@@ -497,6 +369,11 @@ namespace Reflector
                 clearYouTubeAuthExtraMenu.Click += ClearYouTubeAuth_Click;
                 MainContextMenu.Items.Add(clearYouTubeAuthExtraMenu);
 
+                MenuItem clearPairingMenuItem = new MenuItem();
+                clearPairingMenuItem.Header = "Clear Pairing";
+                clearPairingMenuItem.Click += new RoutedEventHandler(ClearPairing_Click);
+                MainContextMenu.Items.Add(clearPairingMenuItem);
+
                 // add menu item for check processes
                 MenuItem checkProcessesExtraMenu = new MenuItem();
                 checkProcessesExtraMenu.Header = "Check Processes";
@@ -504,6 +381,25 @@ namespace Reflector
                 MainContextMenu.Items.Add(checkProcessesExtraMenu);
                 
                 // add spacer
+                MainContextMenu.Items.Add(new Separator());
+            }
+
+            if (DittoMainWindowInstance != null)
+            {
+                if (DittoMainWindowInstance.IsFullscreen == true)
+                {
+                    MenuItem fullscreenExitMenuItem = new MenuItem();
+                    fullscreenExitMenuItem.Header = "Exit Fullscreen";
+                    fullscreenExitMenuItem.Click += new RoutedEventHandler(ExitFullscreenMenuItem_Click);
+                    MainContextMenu.Items.Add(fullscreenExitMenuItem);
+                }
+                else
+                {
+                    MenuItem fullscreenMenuItem = new MenuItem();
+                    fullscreenMenuItem.Header = "Enter Fullscreen";
+                    fullscreenMenuItem.Click += new RoutedEventHandler(EnterFullscreenMenuItem_Click);
+                    MainContextMenu.Items.Add(fullscreenMenuItem);
+                }
                 MainContextMenu.Items.Add(new Separator());
             }
 
@@ -604,6 +500,11 @@ namespace Reflector
 
         private void FinalizeStartup()
         {
+            // Runs once; closing the trial window opened from the Register menu item calls it again.
+            if (ServerThread != null)
+            {
+                return;
+            }
             if (ServerWrapper.CanMigrateFromRF2())
             {
                 string keyValue = GetKVStoreValue("DeclinedRF2SettingsImport", true);
@@ -647,6 +548,8 @@ namespace Reflector
 
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)delegate
             {
+                // Deferred to Background priority so the taskbar button is added only when no
+                // parent window claimed this one during startup.
                 if (ParentWindow == null)
                 {
                     ShowInTaskbar = true;
@@ -728,6 +631,11 @@ namespace Reflector
             });
         }
 
+        /// <summary>
+        /// When updateRendererContext is set, the full update is scheduled after 3 s
+        /// (includeInitialDelay) or 1 s and is followed by the refresh cycle. Otherwise only the
+        /// four-step refresh cycle runs.
+        /// </summary>
         public void FixRenderers(bool updateRendererContext, bool includeInitialDelay)
         {
             // no op if we're using the new renderer
@@ -861,11 +769,11 @@ namespace Reflector
                 {
                     // The device type is refreshed once if unknown, because the saved frame is
                     // applied only when its category matches the device's.
-                    if (device.DeviceCategory == DeviceFrame.DeviceCategories.Unknown && device.Client != null)
+                    if (device.DeviceCategory == Device.DeviceCategories.Unknown && device.Client != null)
                     {
                         // try updating it
                         device.Client.UpdateClientDeviceType();
-                        if (device.DeviceCategory == DeviceFrame.DeviceCategories.Unknown)
+                        if (device.DeviceCategory == Device.DeviceCategories.Unknown)
                         {
                             Logger.E("[UX] [REMDVCS] Could not update device type, may not be able to select saved frame");
                         }
@@ -978,7 +886,7 @@ namespace Reflector
                     // has its full-screen button state updated.
                     if (deviceWindow.Device.ClientIsVisible)
                     {
-                        if (IsFullScreen)
+                        if (IsFullScreen || ((DittoMainWindowInstance != null) && (DittoMainWindowInstance.GetDittoConnectionWindowIsFullscreen() == true)))
                         {
                             deviceWindow.Topmost = true;
                             deviceWindow.Show();
@@ -987,13 +895,15 @@ namespace Reflector
                         }
                         else
                         {
-                            deviceWindow.Topmost = ReflectorSettings.AlwaysOnTop;
+                            deviceWindow.Topmost = GetAlwaysOnTop();
                             deviceWindow.UpdateSettingsAlwaysOnTopButtonState();
                         }
                     }
                     deviceWindow.UpdateSettingsDisplayFullscreenButtonState();
                 }
             }
+
+            DittoMirroringConnectionInfoWindow.ReapplyTopmostOnDittoMirroringConnectionInfoWindows(false);
         }
 
         private void RefreshConnectedDevicesList()
@@ -1079,50 +989,6 @@ namespace Reflector
 
             string studentConnectedToolTipText = "Reflector Student: " + studentsConnectedText;
             ReflectorStudentConnectedViewbox.ToolTip = studentConnectedToolTipText;
-        }
-
-        private void RefreshRenderers()
-        {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)delegate
-            {
-                // The try wraps the whole loop, so an exception on one window skips every
-                // remaining window.
-                try
-                {
-                    foreach (DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values)
-                    {
-                        if (deviceWindow.StreamingState == RFServerWrapperCurrentlyStreaming.Video)
-                        {
-                            // video getting streamed
-                            if (App.UseClassicRenderer)
-                            {
-                                deviceWindow.SetVideoBackBufferPoints(true);
-                                deviceWindow.RefreshVideoBackBuffer();
-                            }
-                            else
-                            {
-                                deviceWindow.SetVideoBackBufferPoints();
-                            }
-                        }
-                        else
-                        {
-                            if (App.UseClassicRenderer)
-                            {
-                                deviceWindow.SetMirroringBackBufferPoints(true);
-                                deviceWindow.RefreshMirroringBackBuffer();
-                            }
-                            else
-                            {
-                                deviceWindow.SetMirroringBackBufferPoints();
-                            }
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Logger.P("Exception refreshing renderers: " + ex.Message);
-                }
-            });
         }
         #endregion Methods
     }

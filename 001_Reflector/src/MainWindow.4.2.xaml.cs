@@ -80,6 +80,8 @@ namespace Reflector
             if (DeviceWindow.OpenDeviceWindows == null || !DeviceWindow.OpenDeviceWindows.ContainsKey(clientIndex))
                             return;
 
+            // Normal priority runs ahead of the DataBind-priority state updates queued by the
+            // other handlers.
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
             {
                 DeviceWindow deviceWindow = null;

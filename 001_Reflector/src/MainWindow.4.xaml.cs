@@ -20,6 +20,10 @@ namespace Reflector
     {
         #region Sleep Functions
 
+        /// <summary>
+        /// Calls into the system only when the tracked SleepDisabled state differs from the
+        /// request, so repeated calls are cheap and never stack.
+        /// </summary>
         private void RefreshSleepState(bool shouldDisable)
         {
             Logger.V("[UX] Checking sleep state. Intend to disable? " + shouldDisable.ToString());
@@ -144,24 +148,6 @@ namespace Reflector
             }
         }
 
-        private void RestartBroadcast()
-        {
-            // Stopping first resets the 2-second countdown. Repeated calls therefore produce a
-            // single restart tick, 2 seconds after the last call.
-            RestartBroadcastTimer.Stop();
-
-            RestartBroadcastTimer.Start();
-        }
-
-        private void RestartReflector()
-        {
-            // The new instance is launched before this one closes, because the process cannot
-            // start anything once CloseReflector has shut it down.
-            Process.Start(App.ResourceAssembly.Location);
-
-            CloseReflector();
-        }
-
         private void SaveWindowPosition(Window window, WindowPosition windowPosition)
         {
             // Only the main window's position is persisted.
@@ -192,11 +178,20 @@ namespace Reflector
 
         #region ServerSettings
 
+        /// <summary>
+        /// A blank name falls back to the machine name, both for the server and for the header.
+        /// </summary>
         private void SetBroadcastName(string broadcastName, bool usingSystemName)
         {
             Logger.P("[UX] Setting broadcast name: " + (broadcastName == null ? "[null]" : broadcastName) + ", using system name: " + usingSystemName.ToString());
 
             ServerWrapper.usingSystemName = usingSystemName;
+
+            if (string.IsNullOrWhiteSpace(broadcastName))
+            {
+                broadcastName = Environment.MachineName;
+            }
+
             ServerWrapper.SetBroadcastName(broadcastName);
             HeaderText.Text = broadcastName;
 
@@ -205,15 +200,6 @@ namespace Reflector
             {
                 PreferencesWindowInstance.CheckPreferenceOverrides();
             }
-        }
-
-        private void SetCustomBaseAudioPort(int? port)
-        {
-            // A null port is sent as 0.
-            if (port != null)
-                ServerWrapper.SetCustomBaseAudioPort((int)port);
-            else
-                ServerWrapper.SetCustomBaseAudioPort(0);
         }
 
         private void SetDefaultResolution(RFServerWrapperOptimizeMode rfServerOptimizeMode)
@@ -232,7 +218,7 @@ namespace Reflector
                 device.DeviceState = Device.DeviceStates.FullyConnected;
             }
 
-            if (ConnectedDevices.ContainsKey(device.ClientIndex) == false)
+            if ((ConnectedDevices != null) && (ConnectedDevices.ContainsKey(device.ClientIndex) == false))
             {
                 ConnectedDevices.Add(device.ClientIndex, device);
             }
@@ -248,6 +234,10 @@ namespace Reflector
             }
 
             RefreshConnectedDevicesList();
+            if(DittoMainWindowInstance != null)
+            {
+                DittoMainWindowInstance.RefreshSignageAsync();
+            }
 
             // Retries adding the device to remembered devices after an earlier attempt failed.
             if (device.UnableToAddToRememberedDevicesPreviously)
@@ -317,21 +307,6 @@ namespace Reflector
             }
         }
 
-        private void SetDisableAirPlay(bool disable)
-        {
-            ServerWrapper.SetDisableAirPlay(disable);
-        }
-
-        private void SetDisableChromecast(bool disable)
-        {
-            ServerWrapper.SetDisableChromecast(disable);
-        }
-
-        private void SetDisableMiracast(bool disable)
-        {
-            ServerWrapper.SetDisableMiracast(disable);
-        }
-
         private void SetEnableReflectorRemoteBroadcast(bool enable)
         {
             ServerWrapper.SetEnableReflectorRemoteBroadcast(enable);
@@ -342,6 +317,11 @@ namespace Reflector
             ServerWrapper.SetEnableReflectorStudentBroadcast(enable);
         }
 
+        /// <summary>
+        /// IsFullScreen records the request; IsFullScreenOpen changes only when leaving fullscreen
+        /// or when at least one connected device is visible. With no connected devices, entering
+        /// fullscreen shows just the image and leaves the open state untouched.
+        /// </summary>
         internal void SetFullScreen(bool isFullScreen)
         {
             IsFullScreen = isFullScreen;
@@ -390,8 +370,15 @@ namespace Reflector
             }
         }
 
+        /// <summary>
+        /// Order matters: backgrounds open before the menu is hidden, then the taskbar, device
+        /// windows, layout and connection-info windows are refreshed from the new IsFullScreenOpen
+        /// value.
+        /// </summary>
         private void SetFullScreenIsOpen(bool openFullScreen)
         {
+            IsFullScreenOpen = openFullScreen;
+
             if (openFullScreen)
             {
                 if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.Count > 0)
@@ -440,8 +427,12 @@ namespace Reflector
                 }
             }
 
+            // The return value is ignored, so the taskbar can stay hidden if the room display
+            // window is still fullscreen.
+            RefreshTasbkarState(!openFullScreen);
             RedisplayDeviceWindows();
             UpdateDeviceWindowLayout(true);
+            RefreshDittoMirroringConnectionInfoWindows();
         }
 
         private void SetLoggingLevel(LogLevel logLevel)
@@ -521,6 +512,10 @@ namespace Reflector
             RestartBroadcastTimer.Interval = new TimeSpan(0, 0, 2);
             RestartBroadcastTimer.Tick += RestartBroadcastTimer_Tick;
 
+            CloseHangTimer = new System.Windows.Threading.DispatcherTimer();
+            CloseHangTimer.Interval = new TimeSpan(0, 0, 3);
+            CloseHangTimer.Tick += CloseHangTimer_Tick;
+
             // UpdateRenderersTimer exists only with the classic renderer and is null otherwise.
             if (App.UseClassicRenderer)
             {
@@ -555,176 +550,9 @@ namespace Reflector
             SettingsDidChange(true);
         }
 
-        internal void SettingsDidChange(bool checkForChanges)
-        {
-            // Every setter below runs inside one server transaction, so the server receives the
-            // changes as a batch when EndTransaction is called.
-            ServerWrapper.BeginTransaction();
-
-            // With checkForChanges false, every setting is pushed regardless of its changed flag.
-            // Each flag is cleared only after its value has been applied.
-            if (checkForChanges == false || ReflectorSettings.BroadcastNameValueChanged || ReflectorSettings.UseSystemNameValueChanged)
-            {
-                SetBroadcastName(ReflectorSettings.BroadcastName, ReflectorSettings.UseSystemName);
-
-                ReflectorSettings.BroadcastNameValueChanged = false;
-                ReflectorSettings.UseSystemNameValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.DefaultResolutionValueChanged)
-            {
-                SetDefaultResolution(ReflectorSettings.DefaultResolution);
-
-                ReflectorSettings.DefaultResolutionValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.DisableAirPlayValueChanged)
-            {
-                SetDisableAirPlay(ReflectorSettings.DisableAirPlay);
-
-                ReflectorSettings.DisableAirPlayValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.DisableChromecastValueChanged)
-            {
-                SetDisableChromecast(ReflectorSettings.DisableChromecast);
-
-                ReflectorSettings.DisableChromecastValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.DisableMiracastValueChanged)
-            {
-                SetDisableMiracast(ReflectorSettings.DisableMiracast);
-
-                ReflectorSettings.DisableMiracastValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.AllowReflectorRemoteDiscoveryValueChanged)
-            {
-                SetEnableReflectorRemoteBroadcast(ReflectorSettings.AllowReflectorRemoteDiscovery);
-
-                ReflectorSettings.AllowReflectorRemoteDiscoveryValueChanged = false;
-            }
-
-            // This property is synced on every call, even when its changed flag is not set.
-            if (AllowReceivingVideosFromReflectorStudent != ReflectorSettings.AllowReflectorStudentDiscovery)
-            {
-                AllowReceivingVideosFromReflectorStudent = ReflectorSettings.AllowReflectorStudentDiscovery;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.AllowReflectorStudentDiscoveryValueChanged)
-            {
-                SetEnableReflectorStudentBroadcast(ReflectorSettings.AllowReflectorStudentDiscovery);
-
-                ReflectorSettings.AllowReflectorStudentDiscoveryValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.LoggingLevelValueChanged)
-            {
-                SetLoggingLevel(ReflectorSettings.LoggingLevel);
-
-                ReflectorSettings.LoggingLevelValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.OnConnectionValueChanged)
-            {
-                SetDeviceStartupVisibilityMode(ReflectorSettings.OnConnection);
-
-                ReflectorSettings.OnConnectionValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.SecurityValueChanged || ReflectorSettings.PasswordValueChanged)
-            {
-                SetPasswordMode(ReflectorSettings.Security);
-
-                // A password is sent only in specify-password mode and only when it is non-empty.
-                // Changing just the password in another mode sends the mode alone.
-                if ((ReflectorSettings.Security == RFServerWrapperPasswordMode.RFServerWrapperPasswordModeSpecifyPassword) && !String.IsNullOrEmpty(ReflectorSettings.Password))
-                {
-                    SetPassword(ReflectorSettings.Password);
-                }
-
-                ReflectorSettings.SecurityValueChanged = false;
-                ReflectorSettings.PasswordValueChanged = false;
-            }
-
-            if (checkForChanges == false || ReflectorSettings.CustomBaseAudioPortValueChanged)
-            {
-                SetCustomBaseAudioPort(ReflectorSettings.CustomBaseAudioPort);
-
-                ReflectorSettings.CustomBaseAudioPortValueChanged = false;
-            }
-
-            // With UseSystemName on, the stored name is forced to the machine name. Settings are
-            // saved only when that actually changed the value, so repeated calls do not rewrite
-            // the settings.
-            if (ReflectorSettings.UseSystemName)
-            {
-                bool changed = false;
-                if (ReflectorSettings.BroadcastName != Environment.MachineName)
-                {
-                    changed = true;
-                }
-
-                ReflectorSettings.BroadcastName = Environment.MachineName;
-
-                if (changed == true)
-                    ReflectorSettings.SaveSettings();
-            }
-
-            HeaderText.Text = ReflectorSettings.BroadcastName;
-
-            if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.Count > 0)
-            {
-                foreach (DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values)
-                {
-                    deviceWindow.Topmost = ReflectorSettings.AlwaysOnTop;
-                    deviceWindow.UpdateShowClientNameOption(ReflectorSettings.ShowClientName);
-                }
-            }
-
-            // These values are pushed on every call, whatever the changed flags say.
-            ServerWrapper.SetAlwaysOnTop(ReflectorSettings.AlwaysOnTop);
-            ServerWrapper.SetShowClientName((int)ReflectorSettings.ShowClientName);
-            ServerWrapper.SetDefaultScaling(ReflectorSettings.DefaultScale);
-            ServerWrapper.SetDefaultIsFullscreen(ReflectorSettings.DisplayFullscreen);
-            ServerWrapper.SetShowFrame(ReflectorSettings.ShowFrame);
-
-            ServerWrapper.SetUseDesktopForFullscreenBackground(ReflectorSettings.UseDesktopBackground);
-
-            ServerWrapper.SetLaunchAtLogin(ReflectorRegistrySettings.LaunchAtLogin);
-
-            // The background is re-applied only while full screen is open, since the background
-            // window exists only then.
-            if (IsFullScreen && FullScreenBackgroundWindowInstance != null)
-            {
-                FullScreenBackgroundWindowInstance.ApplyBackground();
-            }
-
-            ServerWrapper.EndTransaction();
-        }
-
         internal void SetVoiceOverVolume(double volume)
         {
             ServerWrapper.SetVoiceOverVolume(volume);
-        }
-
-        private void ShowAboutWindow()
-        {
-            Logger.P("About window opened");
-            if (AboutWindowInstance == null)
-            {
-                AboutWindowInstance = new AboutWindow();
-                AboutWindowInstance.Closed += AboutWindowInstance_Closed;
-            }
-
-            if (IsVisible)
-            {
-                AboutWindowInstance.Owner = this;
-            }
-
-            AboutWindowInstance.Show();
-            AboutWindowInstance.Activate();
         }
 
         private void ShowClassHubIntroWindow()
@@ -921,37 +749,6 @@ namespace Reflector
             DevicePromptWindowInstance.Activate();
         }
 
-        private void ShowQuickConnectWindow()
-        {
-            // Without a network there is nothing to connect to, so no window is shown.
-            if (!NetworkInterface.GetIsNetworkAvailable())
-                return;
-
-            UpdateQuickConnectCode();
-            string quickConnectCode = QuickConnectCode;
-            byte[] pixels = null;
-            int width = 0, height = 0;
-            ServerWrapper.GetQuickConnectQRPixels(ref pixels, ref width, ref height);
-            // Bgr32 uses 4 bytes per pixel, so the stride is 4 * width. For example, a 200x200
-            // code has a stride of 800 and needs 160000 bytes.
-            WriteableBitmap qr = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null);
-            qr.WritePixels(new Int32Rect(0, 0, width, height), pixels, 4 * width, 0);
-
-            if (QuickConnectWindowInstance == null)
-            {
-                QuickConnectWindowInstance = new QuickConnectWindow();
-                if (IsVisible)
-                    QuickConnectWindowInstance.Owner = this;
-                QuickConnectWindowInstance.Topmost = true;
-                QuickConnectWindowInstance.Closed += QuickConnectWindowInstance_Closed;
-            }
-            QuickConnectWindowInstance.SetQuickConnectCode(quickConnectCode);
-            QuickConnectWindowInstance.SetQRCodeImageSource(qr);
-            QuickConnectWindowInstance.Show();
-            // The server is told the window is open only after it has been shown.
-            ServerWrapper.SetShowQuickConnectWindow(true);
-        }
-
         private void ShowRemotePairingWindow(string device, int deviceId)
         {
             if (device == null)
@@ -1036,16 +833,6 @@ namespace Reflector
             TrialWindowInstance.Activate();
         }
 
-        private void StartupServerThread()
-        {
-            Logger.V("Startup server thread");
-
-            string broadcastName = ReflectorSettings.BroadcastName;
-
-            // The server starts with the stored broadcast name, password and default resolution.
-            ServerWrapper.NativeRun(broadcastName, ReflectorSettings.Password, ReflectorSettings.DefaultResolution);
-        }
-
         private void StoreStateOfBroadcastNetworkInterfaces()
         {
             // The map is rebuilt on every call. It stays empty when no network is available.
@@ -1059,6 +846,7 @@ namespace Reflector
                 {
                     if (CheckIfValidBroadcastInterface(networkInterface))
                     {
+                        //Store the current state in our dictionary
                         if (BroadcastNetworkInterfaceStates.ContainsKey(networkInterface.Id))
                         {
                             //Not sure if this will ever happen, but just remove the previous instance of the key
@@ -1069,33 +857,6 @@ namespace Reflector
                         BroadcastNetworkInterfaceStates.Add(networkInterface.Id, networkInterface.OperationalStatus);
                     }
                 }
-            }
-        }
-
-        private void ToggleDeviceIsEmphasized(int index, bool updateServer)
-        {
-            // At most one device is emphasized. Toggling the emphasized device clears it, and
-            // toggling another moves the emphasis to that device.
-            foreach (Device device in ConnectedDevices.Values)
-            {
-                if (device.ClientIndex == index)
-                {
-                    device.IsDeviceEmphasized = (device.IsDeviceEmphasized == false);
-                }
-                else
-                {
-                    device.IsDeviceEmphasized = false;
-                }
-            }
-
-            UpdateDeviceWindowLayout(true);
-
-            if (updateServer)
-            {
-                // The server flag is flipped from the value the server reports, not from the local
-                // IsDeviceEmphasized.
-                bool isClientEmphasized = !ServerWrapper.GetClientEmphasized(index);
-                ServerWrapper.SetClientEmphasized(index, isClientEmphasized);
             }
         }
 

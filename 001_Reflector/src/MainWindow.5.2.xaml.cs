@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using Reflector.Controls;
-using Reflector.Resources;
 using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
@@ -23,12 +22,48 @@ namespace Reflector
         public static RoutedCommand ShowHideCommand = new RoutedCommand();
         #endregion
 
+        #region Internal Variables
+        internal WinDTReceiverConnectionInfoPosition DittoConnectionInfoPosition;
+        internal WinDTReceiverOnscreenCodePosition DittoOnscreenCodePosition;
+        internal bool DittoShowConnectionInfo = false;
+        internal bool DittoSignageEnabled = false;
+        internal string DittoSignageId = null;
+        internal int DittoSignageLoopCount = 0;
+        internal string DittoSignagePath = null;
+        internal bool DittoSignagePlaySound = false;
+        internal bool DittoSignagePlayUntilEnd = false;
+        internal WinDTSignageContentType DittoSignageType;
+        #endregion
+
         #region Private Variables
         private static bool _IsReflectorClosing = false;
         private delegate void UpdateDeviceWindowLayoutAsyncDelegate(bool forceArrange);
+        private bool AreAlertsEnabled = false;
+        private System.Windows.Threading.DispatcherTimer CloseHangTimer = null;
+        private WinDTReceiverStatus CurrentStatus;
+        private DittoMainWindow DittoMainWindowInstance = null;
+        private DittoPairingWindow DittoPairingWindowInstance = null;
+        private bool InProcessOfFirstTimePairing = false;
+        private bool IsDittoAbleToMirror = false;
+        private bool IsDittoPaired = false;
+        private bool IsFullScreenOpen = false;
         #endregion
 
         #region Internal Constants
+        private const string TAG = "MainWindow";
+        // Built-in service defaults; a non-blank config value replaces each one.
+        internal const string DITTOACCOUNTPORTALURL = "portal.service.example";
+        internal const string DITTOALERTSURL = "alerts.service.example";
+        internal const string DITTOAPIBEARERTOKEN = "";
+        internal const string DITTOAPISERVERURL = "api.service.example";
+        internal const string DITTOCONNECTSERVERURL = "connect.service.example";
+        // Keys of the values kept in the program data store.
+        internal const string DITTOAPIDEVICEIDKEY = "DittoAPIDeviceID";
+        internal const string DITTOAPITOKENPRIVATEKEY = "DittoAPITokenPrivate";
+        internal const string DITTOAPITOKENPUBLICKEY = "DittoAPITokenPublic";
+        internal const string DITTOOVERRIDEREGDEPLOYCODE = "DittoOverrideRegDeployCode";
+        internal const string DITTOOVERRIDEREGPAIRINGCODE = "DittoOverrideRegPairingCode";
+        internal const string DITTOPAIRINGCODEKEY = "DittoPairingCode";
         public enum RecordMode
         {
             Record,

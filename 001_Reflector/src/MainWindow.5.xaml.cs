@@ -83,7 +83,7 @@ namespace Reflector
         /// but is still refreshed. A failed connect attempt also returns null. A device already in
         /// ConnectedDevices is returned as well.
         /// </summary>
-        private Device UpdateDeviceWithClientInfo(RFWinClientConnection clientConnection, Device.DeviceStates? deviceState)
+        private Device UpdateDeviceWithClientInfo(RFWinClientConnection clientConnection, Device.DeviceStates? deviceState = null)
         {
             Device device = null;
             bool shouldConnect = true;
@@ -106,6 +106,8 @@ namespace Reflector
             }
             else if (!ConnectedDevices.ContainsKey(clientConnection.Index))
             {
+                // New client indexes must be accepted by AttemptToConnectDevice before any state is
+                // applied; a rejected client yields null and is not tracked.
                 // Attempt to connect
                 if (!AttemptToConnectDevice(clientConnection))
                 {
@@ -119,7 +121,17 @@ namespace Reflector
             // point.
             if (device == null)
             {
-                device = ConnectedDevices[clientConnection.Index];
+                // Re-checks the dictionary through the static property, which also returns false
+                // when the main window or its device map is null, so a null map ends here with
+                // null instead of throwing.
+                if (HasConnectedDevices == true)
+                {
+                    device = ConnectedDevices[clientConnection.Index];
+                }
+                else
+                {
+                    return null;
+                }
                 device.Client = clientConnection;
             }
 
@@ -127,7 +139,7 @@ namespace Reflector
             // asked for again first, so the lookup has something to match on.
             if (!device.RememberedDataRecovered)
             {
-                if (string.IsNullOrEmpty(device.Id) || device.Id == "UNKNOWNDEVICE" || device.DeviceCategory == DeviceFrame.DeviceCategories.Unknown)
+                if (string.IsNullOrEmpty(device.Id) || device.Id == "UNKNOWNDEVICE" || device.DeviceCategory == Device.DeviceCategories.Unknown)
                 {
                     if (string.IsNullOrEmpty(clientConnection.Id) || clientConnection.Id == "UNKNOWNDEVICE")
                     {
@@ -135,7 +147,7 @@ namespace Reflector
                         clientConnection.UpdateClientId();
                     }
 
-                    if (device.DeviceCategory == DeviceFrame.DeviceCategories.Unknown)
+                    if (device.DeviceCategory == Device.DeviceCategories.Unknown)
                     {
                         Logger.P("[UX] Device has unknown category. Attempt to retrieve");
                         clientConnection.UpdateClientDeviceType();
@@ -145,6 +157,7 @@ namespace Reflector
                 }
             }
 
+            // Update state
             if (deviceState.HasValue)
             {
                 device.DeviceState = deviceState.Value;
@@ -175,7 +188,7 @@ namespace Reflector
                     {
                         // Keeps the user's chosen frame type and color and only refreshes the cast
                         // ratio for the new client type.
-                        device.Frame = DeviceFrame.GetDeviceFrame(device.Frame.DeviceType, device.Frame.DeviceColor, DeviceFrame.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType));
+                        device.Frame = DeviceFrame.GetDeviceFrame(device.Frame.DeviceType, device.Frame.DeviceColor, Device.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType));
                     }
                 }
 
@@ -203,30 +216,6 @@ namespace Reflector
 
         #region Device Pair Management
 
-        /// <summary>
-        /// Shows the current quick-connect code. When no network is available, the grid is disabled
-        /// and the code is replaced by a status message.
-        /// </summary>
-        private void UpdateQuickConnectCode()
-        {
-            // If we don't have any network interfaces, just show the disconnected message
-            if(NetworkInterface.GetIsNetworkAvailable())
-            {
-                QuickConnectGrid.IsEnabled = true;
-                // The remote display is only sent a real code. In the disconnected branch it keeps
-                // whatever code it had before.
-                QuickConnectCode = ServerWrapper.GetQuickConnectCode();
-                ServerWrapper.UpdateRemoteDisplayQuickConnectCode(QuickConnectCode);
-            }
-            else
-            {
-                QuickConnectGrid.IsEnabled = false;
-                QuickConnectCode = "Network Disconnected";
-            }
-            
-            QuickConnectText.Text = QuickConnectCode;
-        }
-        
         #endregion
 
         #region Renderer Management
@@ -237,11 +226,13 @@ namespace Reflector
         /// </summary>
         private void UpdateRenderers()
         {
+            // Only the classic renderer needs the per-window update.
             if (!App.UseClassicRenderer)
             {
                 return;
             }
 
+            // Async to avoid mouse block
             // Queued at Background priority, so it runs after pending UI work and can be called
             // from any thread.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -263,27 +254,6 @@ namespace Reflector
         #endregion
 
         #region External Methods
-
-        /// <summary>
-        /// Passes a remote's pairing code on to the server. True only means the code was sent, not
-        /// that it matched.
-        /// </summary>
-        internal bool VerifyRemoteDevicePairing(string device, string code, int deviceId)
-        {
-            if (string.IsNullOrEmpty(code))
-            {
-                return false;
-            }
-
-            // The code must be exactly 4 characters, e.g. "1234". Its content is not checked here.
-            if (code.Length > 4 || code.Length < 4)
-            {
-                return false;
-            }
-
-            ServerWrapper.SendRemotePairCode(code, deviceId);
-            return true;
-        }
 
         private static void AsyncDelegateDidCallback(IAsyncResult obj)
         {
@@ -351,6 +321,9 @@ namespace Reflector
 
             bool updateLayout = false;
             
+            // Closing runs in a fixed order: drop the window from the open and webcam maps, close
+            // the window, drop the device, then tell the core. Each step checks its map so a
+            // repeated close for the same index does nothing harmful.
             if (DeviceWindow.OpenDeviceWindows != null && DeviceWindow.OpenDeviceWindows.ContainsKey(index))
             {
                 if (deviceWindow == null)
@@ -369,8 +342,9 @@ namespace Reflector
                     MainWindowInstance.HeaderWebcamButtonWebcamOnImage.Visibility = Visibility.Hidden;
                 }
 
-                // Count is taken before Remove below. So the layout is redone only if a visible
-                // window closes while at least one other window stays open.
+                // The layout only needs redoing when a visible window closes and other windows
+                // remain; the count still includes this window here, so "more than one" means at
+                // least one stays.
                 if (deviceWindow != null && deviceWindow.IsVisible && DeviceWindow.OpenDeviceWindows.Count > 1)
                 {
                     updateLayout = true;
@@ -379,7 +353,10 @@ namespace Reflector
                 DeviceWindow.OpenDeviceWindows.Remove(index);
             }
 
-            if (device != null && device.DeviceCategory == DeviceFrame.DeviceCategories.Webcam && DeviceWindow.WebcamWindows != null && DeviceWindow.WebcamWindows.ContainsKey(index))
+            if (device != null
+             && device.DeviceCategory == Device.DeviceCategories.Webcam
+             && DeviceWindow.WebcamWindows != null
+             && DeviceWindow.WebcamWindows.ContainsKey(index) == true)
             {
                 if (deviceWindow == null)
                 {
@@ -428,8 +405,11 @@ namespace Reflector
             MainWindowInstance.UpdateDeviceLastConnectedTime(device);
 
             // Update devices
+            // When the core reported the disconnect it already dropped the client, so the core is
+            // only told to remove connections for closes started on this side.
             if (!disconnectCameFromCore)
             {
+                // Debug devices have no core connection to remove.
                 if (device == null || !device.IsDebugDevice)
                 {
                     // Close client connection
@@ -439,7 +419,7 @@ namespace Reflector
                     // below still runs.
                     lock (MainWindowInstance.IsReflectorClosingLock)
                     {
-                        if (MainWindowInstance.IsReflectorClosing)
+                        if (IsReflectorClosing)
                         {
                             isClosing = false;
                         }
@@ -473,6 +453,7 @@ namespace Reflector
                 MainWindowInstance.SetFullScreenIsOpen(false);
             }
 
+            // Update windows list if device window was closed, but others are still open
             if (updateLayout)
             {
                 UpdateDeviceWindowLayout(true);
@@ -495,8 +476,16 @@ namespace Reflector
                 {
                     SetIsLiveStreaming(false, true);
                 }
+
+                MainWindowInstance.UpdateDimmer(true);
+
+                if (MainWindowInstance.DittoMainWindowInstance != null)
+                {
+                    MainWindowInstance.DittoMainWindowInstance.RefreshSignageAsync();
+                }
             }
 
+            // Runs on every close, including ones where no map held the index.
             MainWindowInstance.RefreshConnectedDevicesList();
         }
 
@@ -526,7 +515,7 @@ namespace Reflector
             DeviceFrame frame = device.Frame;
             if (frame == null)
             {
-                frame = DeviceFrame.GetDefaultDeviceFrame(DeviceFrame.GetDefaultDeviceTypeByCategory(device.DeviceCategory));
+                frame = DeviceFrame.GetDefaultDeviceFrame(Device.GetDefaultDeviceTypeByCategory(device.DeviceCategory));
             }
 
             if (frame == null)
@@ -534,7 +523,7 @@ namespace Reflector
                 return null;
             }
 
-            List<DeviceFrame.DeviceTypes> availibleDeviceTypes = new List<DeviceFrame.DeviceTypes>();
+            List<Device.DeviceTypes> availibleDeviceTypes = new List<Device.DeviceTypes>();
             // Distinct frame types, kept in the order of their ordering index. This order sets the
             // order of the top-level menu entries.
             foreach (DeviceFrame dvcFrm in frame.AlternateDeviceFrames.OrderBy((DeviceFrame f) => f.DeviceTypeOrderingIndex))
@@ -564,10 +553,10 @@ namespace Reflector
             
             // iPod frames are always listed flat, sorted by ordering index then name, even when
             // other types are available.
-            if (device.DeviceCategory == DeviceFrame.DeviceCategories.iPod)
+            if (device.DeviceCategory == Device.DeviceCategories.iPod)
             {
                 // Always show iPod as a single header in the menu
-                IEnumerable<DeviceFrame> iPodFrames = frame.AlternateDeviceFrames.Where((DeviceFrame dvcFrm) => dvcFrm.DeviceType == DeviceFrame.DeviceTypes.iPod);
+                IEnumerable<DeviceFrame> iPodFrames = frame.AlternateDeviceFrames.Where((DeviceFrame dvcFrm) => dvcFrm.DeviceType == Device.DeviceTypes.iPod);
 
                 if (iPodFrames != null && iPodFrames.Any())
                 {
@@ -593,7 +582,7 @@ namespace Reflector
 
                         deviceTypeMenuItem.Icon = iconImage;
 
-                        deviceTypeMenuItem.Header = DeviceFrame.GetDeviceTypeName(DeviceFrame.DeviceTypes.iPod) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
+                        deviceTypeMenuItem.Header = Device.GetDeviceTypeName(Device.DeviceTypes.iPod) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
                         deviceTypeMenuItem.Tag = new KeyValuePair<Device, DeviceFrame>(device, childFrame);
                         deviceTypeMenuItem.Click += frameSelectionClickEventHandler;
                         items.Add(deviceTypeMenuItem);
@@ -605,27 +594,27 @@ namespace Reflector
                 string castRatioString = "";
                 // The ratio comes from the live client type, not from each frame, so every cast
                 // entry in this menu shows the same ratio string.
-                if (DeviceFrame.IsCastDeviceType(frame.DeviceType))
+                if (Device.IsCastDeviceType(frame.DeviceType))
                 {
-                    DeviceFrame.CastDeviceRatio ratio = DeviceFrame.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType);
-                    castRatioString = DeviceFrame.GetCastRatioString(ratio);
+                    Device.CastDeviceRatio ratio = Device.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType);
+                    castRatioString = Device.GetCastRatioString(ratio);
                 }
 
                 // With more than one frame type, each type becomes a submenu of its frames. With
                 // exactly one, its frames are added directly at the top level.
                 if (availibleDeviceTypes.Count > 1)
                 {
-                    foreach (DeviceFrame.DeviceTypes deviceType in availibleDeviceTypes)
+                    foreach (Device.DeviceTypes deviceType in availibleDeviceTypes)
                     {
                         MenuItem deviceTypeMenuItem = new MenuItem();
 
-                        if (DeviceFrame.IsCastDeviceType(deviceType))
+                        if (Device.IsCastDeviceType(deviceType))
                         {
-                            deviceTypeMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType) + " " + castRatioString;
+                            deviceTypeMenuItem.Header = Device.GetDeviceTypeName(deviceType) + " " + castRatioString;
                         }
                         else
                         {
-                            deviceTypeMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType);
+                            deviceTypeMenuItem.Header = Device.GetDeviceTypeName(deviceType);
                         }
 
                         var subItems = new List<MenuItem>();
@@ -653,13 +642,13 @@ namespace Reflector
 
                                 deviceFrameMenuItem.Icon = iconImage;
 
-                                if (DeviceFrame.IsCastDeviceType(deviceType))
+                                if (Device.IsCastDeviceType(deviceType))
                                 {
-                                    deviceFrameMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType) + " " + castRatioString + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
+                                    deviceFrameMenuItem.Header = Device.GetDeviceTypeName(deviceType) + " " + castRatioString + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
                                 }
                                 else
                                 {
-                                    deviceFrameMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
+                                    deviceFrameMenuItem.Header = Device.GetDeviceTypeName(deviceType) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
                                 }
 
                                 deviceFrameMenuItem.Tag = new KeyValuePair<Device, DeviceFrame>(device, childFrame);
@@ -675,7 +664,7 @@ namespace Reflector
                 }
                 else
                 {
-                    DeviceFrame.DeviceTypes deviceType = availibleDeviceTypes[0];
+                    Device.DeviceTypes deviceType = availibleDeviceTypes[0];
 
                     IEnumerable<DeviceFrame> childrenFrames = frame.AlternateDeviceFrames.Where((DeviceFrame dvcFrm) => dvcFrm.DeviceType == deviceType);
 
@@ -701,13 +690,13 @@ namespace Reflector
 
                             deviceFrameMenuItem.Icon = iconImage;
 
-                            if (DeviceFrame.IsCastDeviceType(deviceType))
+                            if (Device.IsCastDeviceType(deviceType))
                             {
-                                deviceFrameMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType) + " " + castRatioString + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
+                                deviceFrameMenuItem.Header = Device.GetDeviceTypeName(deviceType) + " " + castRatioString + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
                             }
                             else
                             {
-                                deviceFrameMenuItem.Header = DeviceFrame.GetDeviceTypeName(deviceType) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
+                                deviceFrameMenuItem.Header = Device.GetDeviceTypeName(deviceType) + ": " + DeviceFrame.GetDeviceColorName(childFrame.DeviceColor);
                             }
 
                             deviceFrameMenuItem.Tag = new KeyValuePair<Device, DeviceFrame>(device, childFrame);
@@ -911,11 +900,6 @@ namespace Reflector
                     MainWindowInstance.PreferencesWindowInstance.RefreshPairedRemotes();
                 }
             }));
-        }
-
-        internal static void RendererDestroy(int clientIndex)
-        {
-            ServerWrapper.RendererDestroy(clientIndex);
         }
 
         /// <summary>

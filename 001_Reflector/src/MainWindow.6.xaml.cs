@@ -42,6 +42,7 @@ namespace Reflector
             const int MAIN_WINDOW_DIRECTION_RIGHT = 3;
             const int MAIN_WINDOW_DIRECTION_BOTTOM = 4;
 
+            // With no open device windows there is nothing to lay out.
             // Returns before IsUpdatingLayout is raised, so a pass with no device windows leaves
             // that flag untouched.
             if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1)
@@ -49,10 +50,15 @@ namespace Reflector
                 return;
             }
             Logger.V("[UX] [DVCLAYOUT] Updating window layout" + (forceArrange ? " with forced arrangement" : ""));
+            // Set flag
             IsUpdatingLayout = true;
+            // Capture screen and device window parameters
             List<RFWinLayoutDevice> layoutDevices = new List<RFWinLayoutDevice>();
             List<RFWinLayoutScreen> layoutScreens = new List<RFWinLayoutScreen>();
+            // Get screen configuration
             var allScreens = Screen.AllScreens;
+            // The loop below reads Screen.AllScreens again, so its length is assumed to match this
+            // snapshot.
             if (allScreens == null)
             {
                 return;
@@ -199,19 +205,26 @@ namespace Reflector
                 HwndFrameConverter updateLayoutScreen = new HwndFrameConverter();
                 updateLayoutScreen.layout = mainWindow;
                 RFWinLayoutScreen layoutScreen = new RFWinLayoutScreen();
+                // Get plain frame from screen
                 // In full-screen mode the whole monitor is used. Otherwise the working area is
                 // used, which excludes the taskbar and docked bars.
                 updateLayoutScreen.frame = MainWindowInstance.IsFullScreen ? allScreens[j].Bounds : allScreens[j].WorkingArea;
-                // The temporary window is placed one pixel inside the frame's top-left corner so
-                // that it is created on this monitor.
+                // Set up connection to WPF so we can use it to get actual screen position (which can account for scaling)
+                // The HwndSource is placed one pixel inside the screen's frame so it lands on that
+                // screen and its transform picks up that monitor's DPI scaling rather than a
+                // neighbouring one's.
                 updateLayoutScreen.hwndParams = new HwndSourceParameters
                 {
                     PositionX = updateLayoutScreen.frame.X + 1,
                     PositionY = updateLayoutScreen.frame.Y + 1
                 };
+                // Create HwndSource
                 updateLayoutScreen.source = null;
                 updateLayoutScreen.xy = new System.Windows.Point(0, 0);
                 updateLayoutScreen.wh = new System.Windows.Point(0, 0);
+                // HwndSource and CompositionTarget are dispatcher-affine, so the conversion runs
+                // synchronously on the UI thread and its results are read back through the
+                // captured locals.
                 UiThreadDispatcher.Invoke(() =>
                 {
                     updateLayoutScreen.source = new System.Windows.Interop.HwndSource(updateLayoutScreen.hwndParams);
@@ -221,7 +234,7 @@ namespace Reflector
                         // For example, a 1920 x 1080 frame at 150% scaling becomes 1280 x 720. If
                         // there is no CompositionTarget, both points stay (0,0) and the screen
                         // gets an empty rect.
-                        updateLayoutScreen.xy = updateLayoutScreen.source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(0.0, 0.0));
+                        updateLayoutScreen.xy = updateLayoutScreen.source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(updateLayoutScreen.frame.X, updateLayoutScreen.frame.Y));
                         updateLayoutScreen.wh = updateLayoutScreen.source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(updateLayoutScreen.frame.Width, updateLayoutScreen.frame.Height));
                     }
                 });
@@ -271,6 +284,12 @@ namespace Reflector
                 // layoutScreens is filled in Screen.AllScreens order. The screen lookup for each
                 // device window relies on layoutScreens[k] matching allScreens[k].
                 layoutScreens.Add(layoutScreen);
+
+                Logger.V(TAG, $"[UX] [DVCLAYOUT] Screen {j}");
+                Logger.V(TAG, $"[UX] [DVCLAYOUT] screen.x = {layoutScreen.rect.x}");
+                Logger.V(TAG, $"[UX] [DVCLAYOUT] screen.y = {layoutScreen.rect.y}");
+                Logger.V(TAG, $"[UX] [DVCLAYOUT] screen.width = {layoutScreen.rect.width}");
+                Logger.V(TAG, $"[UX] [DVCLAYOUT] screen.height = {layoutScreen.rect.height}");
             }
             
             // We gather all the properties of the device windows
@@ -304,12 +323,14 @@ namespace Reflector
                     }
                     var layoutDevice = new RFWinLayoutDevice();
                     layoutDevice.context = keys[i];
+                    // Prepopulate with defaults
                     deviceWindow.left = double.NaN;
                     deviceWindow.top = double.NaN;
                     deviceWindow.width = double.NaN;
                     deviceWindow.height = double.NaN;
                     UiThreadDispatcher.Invoke(() =>
                     {
+                        // Current frame size/position
                         deviceWindow.left = deviceWindow.window.Left;
                         deviceWindow.top = deviceWindow.window.Top;
                         deviceWindow.width = deviceWindow.window.ActualWidth;
@@ -329,6 +350,9 @@ namespace Reflector
                     layoutDevice.currentRect.y = deviceWindow.top;
                     layoutDevice.currentRect.width = deviceWindow.width;
                     layoutDevice.currentRect.height = deviceWindow.height;
+                    // In the scaling layout algo, the top-left values should be non-negative.
+                    // The topmost logical screen will start at y=0 and
+                    // the next screen will start at y=(y of height of logical first screen)
                     layoutDevice.desiredRect.x = 0.0;
                     layoutDevice.desiredRect.y = 0.0;
                     // The desired size starts from the client's current pixel size. With a frame
@@ -375,6 +399,7 @@ namespace Reflector
                     layoutDevice.emphasizeFactor = (deviceWindow.window.Device.IsDeviceEmphasized ? 2.0 : 1.0);
                     layoutDevice.scaleMode = deviceWindow.window.SelectedDeviceScaling.Scaling;
                     layoutDevice.fixedScale = 1.0;
+                    // Set initial value for screen (current screen)
                     deviceWindow.dScreen = null;
                     UiThreadDispatcher.Invoke(() =>
                     {
@@ -386,6 +411,7 @@ namespace Reflector
                             deviceWindow.dScreen = System.Windows.Forms.Screen.FromHandle(source.Handle);
                         }
                     });
+                    // Add device screen to list for native layout engine
                     layoutDevice.screen = null;
                     // The device's screen is matched by index into allScreens. When the window's
                     // screen is unknown or not found, screen stays null in what is sent to the
@@ -398,6 +424,7 @@ namespace Reflector
                             break;
                         }
                     }
+                    // Add to list for native layout engine
                     layoutDevices.Add(layoutDevice);
                 }
             }
@@ -412,7 +439,14 @@ namespace Reflector
 
                 // context holds the dictionary key stored when the device was gathered, which ties
                 // each result back to its window.
-                deviceWindow.window = DeviceWindow.OpenDeviceWindows[layoutDevices[i].context];
+                if (DeviceWindow.OpenDeviceWindows != null
+                    && DeviceWindow.OpenDeviceWindows.ContainsKey((layoutDevices[i].context)))
+                {
+                    deviceWindow.window = DeviceWindow.OpenDeviceWindows[layoutDevices[i].context];
+                }
+
+                // The window is looked up again by its context key, because it may have closed
+                // while the native engine was computing.
                 if ((deviceWindow.window != null) && (deviceWindow.window.Device.ClientIsVisible))
                 {
                     try
@@ -420,6 +454,7 @@ namespace Reflector
                         DeviceLayoutApplier deviceWindowLayout = new DeviceLayoutApplier();
                         deviceWindowLayout.fade = deviceWindow;
                         deviceWindowLayout.layout = mainWindow;
+                        // Updated values
                         deviceWindowLayout.left = layoutDevices[i].bestRect.x;
                         deviceWindowLayout.top = layoutDevices[i].bestRect.y;
                         deviceWindowLayout.width = layoutDevices[i].bestRect.width;
@@ -467,9 +502,14 @@ namespace Reflector
                             {
                                 deviceWindow.window.Height = deviceWindowLayout.height;
                             }
+                            deviceWindow.window.UpdateLayout();
+                            deviceWindow.window.UpdateMinMaxSizes(false);
                         });
+                        // If the UI-thread update throws, this reset is skipped and the flag stays
+                        // true for that window.
                         deviceWindow.window.InProcessOfManuallySettingValue = false;
 
+                        // Logging
                         Logger.V("[UX] [DVCLAYOUT]  AFTER " + i.ToString());
                         Logger.V("[UX] [DVCLAYOUT]      window.Left                         = " + deviceWindowLayout.left.ToString());
                         Logger.V("[UX] [DVCLAYOUT]      window.Top                          = " + deviceWindowLayout.top.ToString());
@@ -481,6 +521,7 @@ namespace Reflector
                         Logger.E("[UX] [DVCLAYOUT] Exception while updating device window " + i.ToString() + " with layout engine: " + ex.Message);
                     }
 
+                    // Update header
                     // Header repositioning and fade-in still run even if applying the layout
                     // threw.
                     deviceWindow.window.UpdateHeaderPositionAsync();
@@ -494,6 +535,7 @@ namespace Reflector
                 }
             }
 
+            // Unset flag
             IsUpdatingLayout = false;
         }
 
@@ -506,22 +548,22 @@ namespace Reflector
         internal static void UpdateServerWithSelectedFrame(Device device, int clientIndex)
         {
             DeviceFrame.DeviceColors deviceColor = (DeviceFrame.DeviceColors)(device.Frame != null ? device.Frame.DeviceColor : DeviceFrame.DeviceColors.DeviceColorsNone);
-            DeviceFrame.DeviceTypes deviceType = (DeviceFrame.DeviceTypes)(device.Frame != null ? device.Frame.DeviceType : DeviceFrame.DeviceTypes.DeviceTypesNone);
+            Device.DeviceTypes deviceType = (Device.DeviceTypes)(device.Frame != null ? device.Frame.DeviceType : Device.DeviceTypes.Unknown);
             string castDeviceSuffix = "";
             // Only cast device types carry a ratio, which is taken from the client's connection
             // device type.
-            if ((device.Frame != null) && (DeviceFrame.IsCastDeviceType(device.Frame.DeviceType)))
+            if ((device.Frame != null) && (Device.IsCastDeviceType(device.Frame.DeviceType)))
             {
-                DeviceFrame.CastDeviceRatio castRatio = DeviceFrame.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType);
-                string ratioString = DeviceFrame.GetCastRatioString(castRatio);
+                Device.CastDeviceRatio castRatio = Device.GetCastDeviceRatioByClientDeviceType(device.ClientConnectionDeviceType);
+                string ratioString = Device.GetCastRatioString(castRatio);
                 // A null or empty ratio adds nothing, so the name never gets a stray space.
                 if ((ratioString != null) && (ratioString.Length > 0))
                 {
                     castDeviceSuffix = " " + ratioString;
                 }
             }
-            string frameName = (deviceType != DeviceFrame.DeviceTypes.DeviceTypesNone)
-                ? DeviceFrame.GetDeviceTypeName(deviceType, false) + castDeviceSuffix + ": " + DeviceFrame.GetDeviceColorName(deviceColor)
+            string frameName = (deviceType != Device.DeviceTypes.Unknown)
+                ? Device.GetDeviceTypeName(deviceType, false) + castDeviceSuffix + ": " + DeviceFrame.GetDeviceColorName(deviceColor)
                 : "No Frame";
             ServerWrapper.SendClientFrameSelected(frameName, clientIndex);   // Send a token with the client and with the frame
 
@@ -884,61 +926,6 @@ namespace Reflector
                 UpdateWebcamDevices();
             }));
         }
-        public void RFServerWrapperAudioHasSongInfo(int clientIndex, string artist, string album, string trackName)
-        {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
-            {
-                // Events for a client index that is not in ConnectedDevices are dropped.
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex)))
-                {
-                    return;
-                }
-                Device device = ConnectedDevices[clientIndex];
-                // Text is passed through ConvertSpecialChars before it is stored.
-                device.AudioArtist = SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(artist, true);
-                device.AudioAlbum = SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(album, true);
-                device.AudioTrackName = SquirrelsWPFObjects.SquirrelsConversion.ConvertSpecialChars(trackName, true);
-                RefreshConnectedDevicesList();
-            }));
-        }
-        public void RFServerWrapperAudioHasAlbumArtwork(int clientIndex, byte[] bytes)
-        {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
-            {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex)))
-                {
-                    return;
-                }
-                Device device = ConnectedDevices[clientIndex];
-                device.AlbumArtworkImageSource = SquirrelsWPFObjects.SquirrelsConversion.ConvertByteArrayToImageSource(bytes);
-                RefreshConnectedDevicesList();
-            }));
-        }
-        public void RFServerWrapperClientDidChangeStreamingState(int clientIndex, int currentlyStreaming)
-        {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
-            {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex)))
-                {
-                    return;
-                }
-                RFServerWrapperCurrentlyStreaming newState = (RFServerWrapperCurrentlyStreaming)currentlyStreaming;
-                Device device = ConnectedDevices[clientIndex];
-                // A missing Id triggers a fetch, and the state change is applied either way.
-                if (string.IsNullOrEmpty(device.Id))
-                {
-                    Logger.P("Device doesn't have ID. Attempt to retrieve");
-                    device.Client.UpdateClientId();
-                }
-                if (newState == RFServerWrapperCurrentlyStreaming.kRFServerWrapperCurrentlyStreamingAudioOnly)     // We need to refresh the ConnectedDevices list so that the list can query Device.ClientIsVisibleAndIsNotStreamingAudioOnly for the correct sorting
-                {
-                    RefreshConnectedDevicesList();
-                }
-
-                // The window's state is updated after the list refresh above.
-                DeviceWindow.SetStreamingState(clientIndex, newState);
-            }));
-        }
         public void RFServerWrapperClientDidConnect(RFWinClientConnection clientConnection)
         {
             // Windows clients are filtered out on the calling thread and never reach the connect
@@ -949,6 +936,7 @@ namespace Reflector
             }
             System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
             {
+                // If we don't have the device ID, retrieve. This is being added because of ANDROIDADMIN-852
                 // The connection proceeds even if no Id could be retrieved.
                 if (string.IsNullOrEmpty(clientConnection.Id))
                 {
@@ -959,21 +947,15 @@ namespace Reflector
                         Logger.P("Device still doesn't have ID");
                     }
                 }
-                RefreshSleepState(true);
+                // Update screensaver state (Android and iOS only, no Windows or macOS)
+                // Refreshing sleep state has been optimized to avoid PowerSetRequest if
+                // the current request and desired request haven't changed.
+                if (!ReflectorSettings.DisableScreensaver)
+                {
+                    RefreshSleepState(true);
+                }
+                // Attempt to connect
                 AttemptToConnectDevice(clientConnection);
-            }));
-        }
-        public void RFServerWrapperClientDidDisconnect(int index)
-        {
-            // Background is lower than DataBind. DataBind callbacks still pending when this is
-            // dispatched, such as streaming-state changes, run first, even ones posted after the
-            // disconnect.
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
-            {
-                Squirrels.Logger.P("[UX] Client " + index.ToString() + " did disconnect");
-                CloseConnection(index, true);
-                RefreshSleepState(false);
-                RefreshConnectedDevicesList();
             }));
         }
         public void RFServerWrapperClientWantsVisibilityPermission(RFWinClientConnection clientConnection)
@@ -988,21 +970,6 @@ namespace Reflector
                     CheckDeviceStartupVisibility(clientConnection);
                 }));
             }
-        }
-        public void RFServerWrapperDidStart()
-        {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
-            {
-                StoreStateOfBroadcastNetworkInterfaces();
-            }));
-        }
-        public void RFServerWrapperDisableFullscreen()
-        {
-            // Blocks the calling thread until full screen has been turned off.
-            System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
-            {
-                SetFullScreen(false);
-            }));
         }
     }
 }

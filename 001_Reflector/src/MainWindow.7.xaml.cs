@@ -1,9 +1,5 @@
 using RFServerWrapper;
-using Security;
 using Squirrels;
-using Squirrels.Ecommerce.Objects;
-using Squirrels.Updater;
-using SquirrelsWPF;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
 using SquirrelsWPFUpdater;
@@ -41,61 +37,22 @@ namespace Reflector {
             }));
         }
 
-        public void RFServerWrapperEnableFullscreen() {
-            Application.Current.Dispatcher.Invoke((Action)(() => {
-                SetFullScreen(true);
-            }));
-        }
-
         public void RFServerAudioInputDeviceUpdated() {
             // This runs on the calling thread; nothing is dispatched to the UI thread.
-            this.UpdateAudioInputDevices();
-        }
-
-        public void RFServerWrapperHasMirroringPixelBuffer(int clientIndex, bool hasMirroringPixelBuffer) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                // The device is looked up when the queued work runs, not when the event arrives,
-                // because it may have disconnected in between.
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex))) {
-                    return;
-                }
-
-                Device selectedDevice = ConnectedDevices[clientIndex];
-                if (selectedDevice != null) {
-                    CreateOrUpdateDeviceWindow(selectedDevice);
-                }
-            }));
-        }
-
-        public void RFServerWrapperHasVideoPixelBuffer(int clientIndex, bool hasVideoPixelBuffer) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex))) {
-                    return;
-                }
-
-                Device selectedDevice = ConnectedDevices[clientIndex];
-                if (selectedDevice != null) {
-                    CreateOrUpdateDeviceWindow(selectedDevice);
-                }
-            }));
+            UpdateAudioInputDevices();
         }
 
         public void RFServerWrapperHideOnScreenCode() {
+            // Closing is skipped during shutdown so that no work is queued on a dispatcher that is
+            // going away.
+            if (IsReflectorClosing)
+                return;
             Application.Current.Dispatcher.Invoke((Action)(() => {
                 // Hide it
                 if (this.OnScreenWindowInstance != null) {
                     this.OnScreenWindowInstance.Close();
                 }
             }));            
-        }
-
-        public void RFServerWrapperHideQuickConnect() {
-            Application.Current.Dispatcher.Invoke((Action)(() => {
-                // Hide it
-                if (this.QuickConnectWindowInstance != null) {
-                    this.QuickConnectWindowInstance.Close();
-                }
-            }));
         }
 
         /// <summary>
@@ -185,11 +142,13 @@ namespace Reflector {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
                 Device updatedDevice = this.UpdateDeviceWithClientInfo(clientConnection, Device.DeviceStates.Mirroring);
                 if (updatedDevice != null) {
-                    // Only a Connected device is promoted to Mirroring. Any other state, such as
-                    // streaming video, is left as it is.
-                    if (updatedDevice.Client.CurrentlyStreaming == (int)Device.DeviceStates.Connected)
-                        updatedDevice.Client.CurrentlyStreaming = (int)Device.DeviceStates.Mirroring;
+                    // Set the current state to nothing.  When the device window opens, it will tell us what may be streaming.
+                    if (updatedDevice.Client.CurrentlyStreaming == (int)RFWinClientMediaStreaming.eRFWinClientMediaStreamingBusyMirroring)
+                    {
+                        updatedDevice.Client.CurrentlyStreaming = (int)RFWinClientMediaStreaming.eRFWinClientMediaStreamingMirroring;
+                    }
 
+                    // Create a device window
                     CreateOrUpdateDeviceWindow(updatedDevice);
                 }
                 else {
@@ -198,8 +157,8 @@ namespace Reflector {
                         // For a device still waiting on the prompt, only its state is advanced. No
                         // window is created until the prompt is answered.
                         Device selectedDevice = ConnectedDevicesWaitingOnPrompt[clientConnection.Index];
-                        if (selectedDevice.Client.CurrentlyStreaming == (int)Device.DeviceStates.Connected)
-                            selectedDevice.Client.CurrentlyStreaming = (int)Device.DeviceStates.Mirroring;
+                        if (selectedDevice.Client.CurrentlyStreaming == (int)RFWinClientMediaStreaming.eRFWinClientMediaStreamingBusyMirroring)
+                            selectedDevice.Client.CurrentlyStreaming = (int)RFWinClientMediaStreaming.eRFWinClientMediaStreamingMirroring;
                     }
                 }
             }));
@@ -233,7 +192,7 @@ namespace Reflector {
 
                             if (!hasDeviceWindowsStillRecording) {
                                 Logger.P("[UX] [RCRD] Recorder says we're done livestreaming");
-                                this.SetIsLiveStreaming(false, false);
+                                SetIsLiveStreaming(false, false);
 
                                 if (this.LiveStreamSetupWindowInstance != null) {
                                     this.LiveStreamSetupWindowInstance.EndLiveStream(false);
@@ -391,42 +350,6 @@ namespace Reflector {
             }
         }
 
-        public void RFServerWrapperRefreshMirroringBackBuffer(int clientIndex) {
-            // Back-buffer refreshes matter only to the classic renderer. Other renderers return
-            // before anything is queued.
-            if (!App.UseClassicRenderer) {
-                return;
-            }
-
-            // Background priority lets these refreshes run after pending DataBind and Normal work,
-            // such as device state updates.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => {
-                if (DeviceWindow.OpenDeviceWindows == null) {
-                    return;
-                }
-                DeviceWindow selectedDeviceWindow = DeviceWindow.OpenDeviceWindows[clientIndex];
-                if (selectedDeviceWindow != null) {
-                    selectedDeviceWindow.RefreshMirroringBackBuffer();
-                }
-            }));
-        }
-
-        public void RFServerWrapperRefreshVideoBackBuffer(int clientIndex) {
-            if (!App.UseClassicRenderer) {
-                return;
-            }
-
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => {
-                if (DeviceWindow.OpenDeviceWindows == null) {
-                    return;
-                }
-                DeviceWindow selectedDeviceWindow = DeviceWindow.OpenDeviceWindows[clientIndex];
-                if (selectedDeviceWindow != null) {
-                    selectedDeviceWindow.RefreshVideoBackBuffer();
-                }
-            }));
-        }
-
         public void RFServerWrapperRemoteAuthorization(string remoteName, int remoteId) {
             Application.Current.Dispatcher.Invoke((Action)(() => {
                 // A remoteId of -1 closes the pairing window. Any other id opens it for that
@@ -442,7 +365,7 @@ namespace Reflector {
 
         public void RFServerWrapperRemoteDidConnect(string remoteName, int remoteIndex) {
             Application.Current.Dispatcher.Invoke((Action)(() => {
-                this.RefreshPairedRemotes();
+                RefreshPairedRemotes();
                 this.RefreshDirectorConnectedIndicator();
                 this.RefreshStudentConnectedIndicator();
             }));
@@ -450,7 +373,7 @@ namespace Reflector {
 
         public void RFServerWrapperRemoteDidDisconnect(int remoteIndex) {
             Application.Current.Dispatcher.Invoke((Action)(() => {
-                this.RefreshPairedRemotes();
+                RefreshPairedRemotes();
                 this.RefreshDirectorConnectedIndicator();
                 this.RefreshStudentConnectedIndicator();
             }));
@@ -662,161 +585,6 @@ namespace Reflector {
             ServerWrapper.IsDirectorConnected();
         }
         
-        public void RFServerWrapperRendererHasRendered(int clientIndex) {
-            if (!App.UseClassicRenderer) {
-                return;
-            }
-
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => {
-                if (DeviceWindow.OpenDeviceWindows == null) {
-                    return;
-                }
-                DeviceWindow selectedDeviceWindow = DeviceWindow.OpenDeviceWindows[clientIndex];
-                if (selectedDeviceWindow != null) {
-                    // The first render after a forced orientation clears the waiting flag.
-                    if (selectedDeviceWindow.IsWaitingOnNativeForcedOrientation) {
-                        selectedDeviceWindow.IsWaitingOnNativeForcedOrientation = false;
-                    }
-                }
-            }));
-        }
-
-        public void RFServerWrapperShowOnScreenCode(string onScreenCode) {
-            Application.Current.Dispatcher.Invoke((Action)(() => {
-                // Only one on-screen code window exists at a time. A new code updates the open
-                // window instead of opening another one.
-                if (this.OnScreenWindowInstance == null) {
-                    this.OnScreenWindowInstance = new OnScreenWindow(onScreenCode);
-
-                    if (this.IsVisible) {
-                        this.OnScreenWindowInstance.Owner = this;
-                    }
-
-                    this.OnScreenWindowInstance.Closed += OnScreenWindowInstance_Closed;
-                }
-                else {
-                    this.OnScreenWindowInstance.SetCode(onScreenCode);
-                }
-            
-                this.OnScreenWindowInstance.Show();
-            }));
-        }
-
-        public void RFServerWrapperShowQuickConnect() {
-            Application.Current.Dispatcher.Invoke((Action)(() => {
-                this.ShowQuickConnectWindow();
-            }));
-        }
-
-        public void RFServerWrapperUpdatedNetworkList() {
-            Application.Current.Dispatcher.Invoke((Action)(() => {
-                this.UpdateQuickConnectCode();
-            }));
-        }
-
-        public void RFServerWrapperVideoDidStop(int index) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => {
-                Logger.P("[UX] Video " + index + " did stop");
-                // A stopped video closes the whole connection for that index, not just the video.
-                this.CloseConnection(index, true);
-            }));
-        }
-
-        public void RFServerWrapperVideoDidChangeState(int clientIndex, int state) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex))) {
-                    return;
-                }
-
-                Device selectedDevice = null;
-                bool foundSelectedDevice = ConnectedDevices.TryGetValue(clientIndex, out selectedDevice);
-                if (foundSelectedDevice && selectedDevice != null) {
-                    // The state is stored on the device before the window checks, so it is kept
-                    // even when no window is open.
-                    selectedDevice.VideoState = (RFServerWrapperAirPlayHTTPVideoClientState)state;
-
-                    if (DeviceWindow.OpenDeviceWindows == null) {
-                        return;
-                    }
-                    DeviceWindow selectedDeviceWindow = null;
-                    bool foundSelectedDeviceWindow = DeviceWindow.OpenDeviceWindows.TryGetValue(clientIndex, out selectedDeviceWindow);
-                    if (foundSelectedDeviceWindow && selectedDeviceWindow != null) {
-                        selectedDeviceWindow.SetVideoState(selectedDevice.VideoState);
-                    }
-                }
-            }));
-        }
-
-        public void RFServerWrapperVideoDidSeek(int clientIndex, double position) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex))) {
-                    return;
-                }
-
-                Device selectedDevice = null;
-                bool foundSelectedDevice = ConnectedDevices.TryGetValue(clientIndex, out selectedDevice);
-                if (foundSelectedDevice && selectedDevice != null) {
-                    if (DeviceWindow.OpenDeviceWindows == null) {
-                        return;
-                    }
-                    // Unlike the video state, the position is stored only when the window list
-                    // exists.
-                    selectedDevice.VideoPosition = position;
-                    DeviceWindow selectedDeviceWindow = DeviceWindow.OpenDeviceWindows[clientIndex];
-                    if (selectedDeviceWindow != null) {
-                        selectedDeviceWindow.SetVideoPosition(selectedDevice.VideoPosition);
-                    }
-                }
-            }));
-        }
-
-        public void RFServerWrapperVideoDidSetClientFrame(RFWinClientConnection clientConnection) {
-            if (clientConnection.DeviceType == 536870912) {
-                return;
-            }
-
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                Device updatedDevice = this.UpdateDeviceWithClientInfo(clientConnection, Device.DeviceStates.StreamingVideo);
-                if (updatedDevice != null) {
-                    CreateOrUpdateDeviceWindow(updatedDevice);
-                }
-            }));
-        }
-
-        public void RFServerWrapperVideoProgress(int clientIndex, double duration, double position, double audioLoaded, double videoLoaded) {
-            // These checks on the calling thread avoid queuing work for clients without a window.
-            // The TryGetValue inside repeats the check, because the window may close before the
-            // queued work runs.
-            if (DeviceWindow.OpenDeviceWindows == null) {
-                return;
-            }
-            if (!DeviceWindow.OpenDeviceWindows.ContainsKey(clientIndex)) {
-                return;
-            }
-
-            // Normal priority runs ahead of the DataBind-priority state updates queued by the
-            // other handlers.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => {
-                DeviceWindow selectedDeviceWindow = null;
-                bool foundSelectedDeviceWindow = DeviceWindow.OpenDeviceWindows.TryGetValue(clientIndex, out selectedDeviceWindow);
-                if (foundSelectedDeviceWindow && selectedDeviceWindow != null) {
-                    selectedDeviceWindow.SetVideoDuration(duration);
-                    selectedDeviceWindow.SetVideoPosition(position);
-                }
-            }));
-        }
-
-        public void RFServerWrapperHasThumbnailPreview(int clientIndex, byte[] imageData) {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => {
-                if ((ConnectedDevices == null) || (ConnectedDevices.Count < 1) || (!ConnectedDevices.ContainsKey(clientIndex))) {
-                    return;
-                }
-
-                Device selectedDevice = ConnectedDevices[clientIndex];
-                selectedDevice.PreviewImageSource = SquirrelsConversion.ConvertByteArrayToImageSource(imageData);
-            }));
-        }
-
         // Licensing =============================================
 
         public void SQLicensePhoneHomeDidSucceedCallback() {

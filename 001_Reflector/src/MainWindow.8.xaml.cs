@@ -7,7 +7,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using ffme.win;
 using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
@@ -339,6 +338,11 @@ namespace Reflector
 
 			if (isReadyToStart == true)
 			{
+				// FinalizeStartup may already have started the server.
+				if (ServerThread != null)
+				{
+					return;
+				}
 				Logger.V(TAG, "[UX] [DT] [PAIR] [MIRROR] [SIGNAGE] Creating/starting rf-server thread");
 				ServerThread = new Thread(new ThreadStart(StartupServerThread));
 				ServerThread.Start();
@@ -395,6 +399,8 @@ namespace Reflector
 				(
 					() =>
 					{
+						// The try wraps the whole loop, so an exception on one window skips every
+						// remaining window.
 						try
 						{
 							foreach (DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values)
@@ -404,6 +410,7 @@ namespace Reflector
 								// points are reset.
 								if (deviceWindow.StreamingState == RFServerWrapper.RFServerWrapperCurrentlyStreaming.Video)
 								{
+									// video getting streamed
 									if (App.UseClassicRenderer == true)
 									{
 										deviceWindow.SetVideoBackBufferPoints(true);
@@ -435,39 +442,6 @@ namespace Reflector
 					}
 				)
 			);
-		}
-
-
-		/// <summary>
-		/// Calls into the system only when the tracked SleepDisabled state differs from the
-		/// request, so repeated calls are cheap and never stack.
-		/// </summary>
-		private void RefreshSleepState(bool shouldDisable)
-		{
-			Logger.V(TAG, "[UX] Checking sleep state. Intend to disable? " + shouldDisable.ToString());
-			if (shouldDisable == true)
-			{
-				if (SquirrelsWindowsSystemFunctions.SleepDisabled == true)
-				{
-					Logger.V(TAG, "[UX] Sleep already disabled.");
-					return;
-				}
-
-				Logger.I(TAG, "[UX] Disabling sleep");
-				SquirrelsWindowsSystemFunctions.DisableSleep();
-			}
-			else
-			{
-				if (SquirrelsWindowsSystemFunctions.SleepDisabled == true)
-				{
-					Logger.I(TAG, "[UX] Re-enabling sleep");
-					SquirrelsWindowsSystemFunctions.EnableSleep();
-				}
-				else
-				{
-					Logger.V(TAG, "[UX] Sleep not disabled. No need to enable.");
-				}
-			}
 		}
 
 
@@ -523,14 +497,10 @@ namespace Reflector
 		/// </summary>
 		private void RestartReflector()
 		{
+			// The new instance is launched before this one closes, because the process cannot
+			// start anything once CloseReflector has shut it down.
 			Process.Start(System.Windows.Application.ResourceAssembly.Location);
 			CloseReflector();
-		}
-
-
-		private void SeekVideoForDevice(Device device, double time)
-		{
-			ServerWrapper.SeekVideoForClient(time, device.ClientIndex);
 		}
 
 
@@ -553,28 +523,11 @@ namespace Reflector
 
 
 		/// <summary>
-		/// A blank name falls back to the machine name, both for the server and for the header.
-		/// </summary>
-		private void SetBroadcastName(string broadcastName, bool usingSystemName)
-		{
-			Logger.I(TAG, "[UX] Setting broadcast name: " + ((broadcastName == null) ? "[null]" : broadcastName) + ", using system name: " + usingSystemName.ToString());
-			ServerWrapper.usingSystemName = usingSystemName;
-
-			if (string.IsNullOrWhiteSpace(broadcastName))
-			{
-				broadcastName = Environment.MachineName;
-			}
-
-			ServerWrapper.SetBroadcastName(broadcastName);
-			HeaderText.Text = broadcastName;
-		}
-
-
-		/// <summary>
 		/// Null is sent as port 0.
 		/// </summary>
 		private void SetCustomBaseAudioPort(int? port)
 		{
+			// A null port is sent as 0.
 			if (port.HasValue)
 			{
 				ServerWrapper.SetCustomBaseAudioPort(port.Value);
@@ -583,52 +536,6 @@ namespace Reflector
 			{
 				ServerWrapper.SetCustomBaseAudioPort(0);
 			}
-		}
-
-
-		private void SetDefaultResolution(RFServerWrapper.RFServerWrapperOptimizeMode rfServerOptimizeMode)
-		{
-			ServerWrapper.SetOptimizeMode(rfServerOptimizeMode);
-		}
-
-
-		/// <summary>
-		/// Only a NotConnected device is promoted; other states are kept. The client index is added
-		/// once, so a repeat call does not throw on a duplicate key.
-		/// </summary>
-		private void SetDeviceIsFullyConnected(Device device)
-		{
-			Logger.I(TAG, "[UX] Device " + (String.IsNullOrEmpty(device.Name) ? "[null]" : device.Name) + " is fully connected.");
-			if (device.DeviceState == Device.DeviceStates.NotConnected)
-			{
-				device.DeviceState = Device.DeviceStates.FullyConnected;
-			}
-
-			if ((ConnectedDevices != null) && (ConnectedDevices.ContainsKey(device.ClientIndex) == false))
-			{
-				ConnectedDevices.Add(device.ClientIndex, device);
-			}
-
-			RefreshConnectedDevicesList();
-			if(DittoMainWindowInstance != null)
-			{
-				DittoMainWindowInstance.RefreshSignageAsync();
-			}
-		}
-
-
-		private void SetDeviceStartupVisibility(Device device, RFServerWrapper.RFServerWrapperDeviceStartupVisibility rfServerWrapperDeviceStartupVisibility, bool shouldNotifyServer)
-		{
-			if (shouldNotifyServer)
-			{
-				ServerWrapper.SetDeviceStartupVisibility(device.ClientIndex, rfServerWrapperDeviceStartupVisibility);
-			}
-		}
-
-
-		private void SetDeviceStartupVisibilityMode(RFServerWrapper.RFServerWrapperDeviceStartupVisibility rfServerWrapperDeviceStartupVisibility)
-		{
-			ServerWrapper.SetDeviceStartupVisibilityMode(rfServerWrapperDeviceStartupVisibility);
 		}
 
 
@@ -942,116 +849,7 @@ namespace Reflector
 		}
 
 
-		private void SetEnableReflectorRemoteBroadcast(bool enable)
-		{
-			ServerWrapper.SetEnableReflectorRemoteBroadcast(enable);
-		}
-
-
-		private void SetEnableReflectorStudentBroadcast(bool enable)
-		{
-			ServerWrapper.SetEnableReflectorStudentBroadcast(enable);
-		}
-
 		
-		/// <summary>
-		/// IsFullScreen records the request; IsFullScreenOpen changes only when leaving fullscreen
-		/// or when at least one connected device is visible. With no connected devices, entering
-		/// fullscreen shows just the image and leaves the open state untouched.
-		/// </summary>
-		internal void SetFullScreen(bool isFullScreen)
-		{
-			IsFullScreen = isFullScreen;
-
-			if (IsFullScreen)
-			{
-				FullScreenImage.Visibility = Visibility.Visible;
-			}
-			else
-			{
-				FullScreenImage.Visibility = Visibility.Hidden;
-			}
-
-			if (IsFullScreen && !HasConnectedDevices)
-			{
-				return;
-			}
-
-			bool deviceFound = true;
-
-			if (IsFullScreen)
-			{
-				deviceFound = false;
-
-				foreach (Device device in ConnectedDevices.Values)
-				{
-					if (device.ClientIsVisible)
-					{
-						deviceFound = true;
-
-						break;
-					}
-				}
-			}
-
-			if (deviceFound)
-			{
-				SetFullScreenIsOpen(IsFullScreen);
-			}
-		}
-
-
-		/// <summary>
-		/// Order matters: backgrounds open before the menu is hidden, then the taskbar, device
-		/// windows, layout and connection-info windows are refreshed from the new IsFullScreenOpen
-		/// value.
-		/// </summary>
-		private void SetFullScreenIsOpen(bool openFullScreen)
-		{
-			IsFullScreenOpen = openFullScreen;
-
-			if (openFullScreen)
-			{
-				FullScreenBackgroundWindow.OpenFullscreenBackgrounds();
-			}
-			else
-			{
-				FullScreenBackgroundWindow.CloseFullscreenBackgrounds();
-			}
-			
-			if (IsVisible == true)
-			{
-				if (IsFullScreenOpen == true)
-				{
-					HideMenu();
-				}
-			}
-
-			// The return value is ignored, so the taskbar can stay hidden if the room display
-			// window is still fullscreen.
-			RefreshTasbkarState(!openFullScreen);
-			RedisplayDeviceWindows();
-			UpdateDeviceWindowLayout(true);
-			RefreshDittoMirroringConnectionInfoWindows();
-		}
-
-
-		private void SetLoggingLevel(Squirrels.LogLevel logLevel)
-		{
-			Logger.SetLoggingLevel(logLevel);
-			if (logLevel == Squirrels.LogLevel.Debug)
-			{
-				Logger.D(TAG, "[UX] [Settings] Logging level switched to Debug");
-			}
-			else if (logLevel == Squirrels.LogLevel.Verbose)
-			{
-				Logger.V(TAG, "[UX] [Settings] Logging level switched to Verbose");
-			}
-			else
-			{
-				Logger.I(TAG, "[UX] [Settings] Logging level switched to Production");
-			}
-		}
 
 
 		private void SetSSPSecurityMode(RFServerWrapper.RFServerWrapperSSPSecurityMode sspSecurityMode)
@@ -1062,73 +860,9 @@ namespace Reflector
 
 
 		/// <summary>
-		/// Only the display-size and command-line-argument timers start here; the others are
-		/// created stopped and started elsewhere.
-		/// </summary>
-		private void SetTimers()
-		{
-			CheckDisplaySizesTimer = new DispatcherTimer();
-			CheckDisplaySizesTimer.Interval = new TimeSpan(0, 0, 5);
-			CheckDisplaySizesTimer.Tick += CheckDisplaySizesTimer_Tick;
-			CheckDisplaySizesTimer.Start();
-
-			CheckPassedCommandLineArgsTimer = new DispatcherTimer();
-			CheckPassedCommandLineArgsTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
-			CheckPassedCommandLineArgsTimer.Tick += CheckPassedCommandLineArgsTimer_Tick;
-			CheckPassedCommandLineArgsTimer.Start();
-
-			RefreshRenderersTimer = new DispatcherTimer();
-			RefreshRenderersTimer.Interval = new TimeSpan(0, 0, 1);
-			RefreshRenderersTimer.Tick += RefreshRenderersTimer_Tick;
-
-			RestartBroadcastTimer = new DispatcherTimer();
-			RestartBroadcastTimer.Interval = new TimeSpan(0, 0, 2);
-			RestartBroadcastTimer.Tick += RestartBroadcastTimer_Tick;
-
-			CloseHangTimer = new DispatcherTimer();
-			CloseHangTimer.Interval = new TimeSpan(0, 0, 3);
-			CloseHangTimer.Tick += CloseHangTimer_Tick;
-
-			if (App.UseClassicRenderer == true)
-			{
-				UpdateRenderersTimer = new DispatcherTimer();
-				UpdateRenderersTimer.Interval = new TimeSpan(0, 0, 1);
-				UpdateRenderersTimer.Tick += UpdateRenderersTimer_Tick;
-			}
-
-			UpdateDeviceWindowLayoutTimer = new DispatcherTimer();
-			UpdateDeviceWindowLayoutTimer.Interval = new TimeSpan(0, 0, 0, 0, 75);
-			UpdateDeviceWindowLayoutTimer.Tick += UpdateDeviceWindowLayoutTimer_Tick;
-
-			if (ReflectorConfigSettings.EnableDebugTimer == true)
-			{
-				Logger.I(TAG, "Enable debug timer");
-				double timerInterval = ReflectorConfigSettings.DebugTimerInterval;
-				// A NaN interval in config falls back to ten seconds; the seconds are converted to
-				// whole milliseconds, e.g. 2.5 becomes 2500.
-				if (double.IsNaN(timerInterval) == true)
-				{
-					timerInterval = 10.0;
-				}
-
-				DebugTimer = new DispatcherTimer();
-				DebugTimer.Interval = new TimeSpan(0, 0, 0, 0, ((int)(timerInterval * 1000.0)));
-				DebugTimer.Tick += DebugTimer_Tick;
-				DebugTimer.Start();
-			}
-		}
-
-
-		internal void SettingsDidChange()
-		{
-			SettingsDidChange(true);
-		}
-
-
-		/// <summary>
 		/// Pushes changed settings to the server inside one BeginTransaction/EndTransaction pair.
-		/// With checkForChanges false every block runs and the remote and student broadcasts are
-		/// forced off. Each block clears its own *ValueChanged flags, so a second call with nothing
+		/// With checkForChanges false every block runs. Each block clears its own *ValueChanged
+		/// flags, so a second call with nothing
 		/// changed only re-applies the unconditional steps at the end.
 		/// </summary>
 		internal void SettingsDidChange(bool checkForChanges)
@@ -1221,14 +955,24 @@ namespace Reflector
 				RefreshDittoMainWindowIsFullscreen();
 			}
 
-			if (!checkForChanges)
+			if (checkForChanges == false || ReflectorSettings.AllowReflectorRemoteDiscoveryValueChanged)
 			{
-				SetEnableReflectorRemoteBroadcast(false);
+				SetEnableReflectorRemoteBroadcast(ReflectorSettings.AllowReflectorRemoteDiscovery);
+
+				ReflectorSettings.AllowReflectorRemoteDiscoveryValueChanged = false;
 			}
 
-			if (!checkForChanges)
+			// This property is synced on every call, even when its changed flag is not set.
+			if (AllowReceivingVideosFromReflectorStudent != ReflectorSettings.AllowReflectorStudentDiscovery)
 			{
-				SetEnableReflectorStudentBroadcast(false);
+				AllowReceivingVideosFromReflectorStudent = ReflectorSettings.AllowReflectorStudentDiscovery;
+			}
+
+			if (checkForChanges == false || ReflectorSettings.AllowReflectorStudentDiscoveryValueChanged)
+			{
+				SetEnableReflectorStudentBroadcast(ReflectorSettings.AllowReflectorStudentDiscovery);
+
+				ReflectorSettings.AllowReflectorStudentDiscoveryValueChanged = false;
 			}
 
 			if (!checkForChanges || ReflectorSettings.LoggingLevelValueChanged)
@@ -1236,6 +980,35 @@ namespace Reflector
 				SetLoggingLevel(ReflectorSettings.LoggingLevel);
 
 				ReflectorSettings.LoggingLevelValueChanged = false;
+			}
+
+			if (checkForChanges == false || ReflectorSettings.OnConnectionValueChanged)
+			{
+				SetDeviceStartupVisibilityMode(ReflectorSettings.OnConnection);
+
+				ReflectorSettings.OnConnectionValueChanged = false;
+			}
+
+			if (checkForChanges == false || ReflectorSettings.SecurityValueChanged || ReflectorSettings.PasswordValueChanged)
+			{
+				SetPasswordMode(ReflectorSettings.Security);
+
+				// A password is sent only in specify-password mode and only when it is non-empty.
+				// Changing just the password in another mode sends the mode alone.
+				if ((ReflectorSettings.Security == RFServerWrapper.RFServerWrapperPasswordMode.RFServerWrapperPasswordModeSpecifyPassword) && !String.IsNullOrEmpty(ReflectorSettings.Password))
+				{
+					SetPassword(ReflectorSettings.Password);
+				}
+
+				ReflectorSettings.SecurityValueChanged = false;
+				ReflectorSettings.PasswordValueChanged = false;
+			}
+
+			if (checkForChanges == false || ReflectorSettings.CustomBaseAudioPortValueChanged)
+			{
+				SetCustomBaseAudioPort(ReflectorSettings.CustomBaseAudioPort);
+
+				ReflectorSettings.CustomBaseAudioPortValueChanged = false;
 			}
 
 			if (!checkForChanges || ReflectorSettings.SSPSecurityModeValueChanged)
@@ -1291,7 +1064,11 @@ namespace Reflector
 				DittoMirroringConnectionInfoWindow.ReapplyTopmostOnDittoMirroringConnectionInfoWindows(false);
 			}
 
+			// These values are pushed on every call, whatever the changed flags say.
 			ServerWrapper.SetDefaultScaling(ReflectorSettings.DefaultScale);
+			ServerWrapper.SetShowFrame(ReflectorSettings.ShowFrame);
+
+			ServerWrapper.SetUseDesktopForFullscreenBackground(ReflectorSettings.UseDesktopBackground);
 
 			// Only ever disables sleep here; turning the option off does not re-enable sleep in
 			// this method.
@@ -1302,6 +1079,8 @@ namespace Reflector
 
 			ServerWrapper.SetLaunchAtLogin(ReflectorRegistrySettings.LaunchAtLogin);
 			
+			// The background is re-applied only while full screen is open, since the background
+			// window exists only then.
 			if (IsFullScreen)
 			{
 				FullScreenBackgroundWindow.RefreshFullscreenBackgrounds();

@@ -14,7 +14,6 @@ using System.Windows.Media.Animation;
 using Squirrels;
 using SquirrelsWPFControls;
 using SquirrelsWPFObjects;
-using ReflectorNative;
 
 using RFServerWrapper;
 using System.Windows.Threading;
@@ -293,28 +292,6 @@ namespace Reflector
 			ReflectorSettings.SaveSettings();
 		}
 
-		internal static void SetValueInKVStore( string key, string value, bool useSecure, bool deferPersist )
-		{
-			// An empty key, or a missing server wrapper, drops the write with no error. A null
-			// value is stored as an empty string.
-			if( String.IsNullOrEmpty( key ) )
-			{
-				return;
-			}
-
-			if( ServerWrapper == null )
-			{
-				return;
-			}
-
-			if( value == null )
-			{
-				value = "";
-			}
-
-			ServerWrapper.SetValueInKVStore( key, value, useSecure, deferPersist );
-		}
-
 		private static void StartLiveStream()
 		{
 			foreach( DeviceWindow deviceWindow in DeviceWindow.OpenDeviceWindows.Values )
@@ -410,87 +387,6 @@ namespace Reflector
 		private static void StopWebcam()
 		{
 			ServerWrapper.ToggleCameraRecording( false );
-		}
-
-		internal static void TakeDeviceScreenshot( int clientIndex, DeviceWindow deviceWindow )
-		{
-			byte[] imageBytes = ServerWrapper.TakeScreenshot( clientIndex );
-			// When no screenshot is returned, no dialog is shown.
-			if( imageBytes == null )
-			{
-				return;
-			}
-			// The cast throws if the converter returns anything other than a BitmapFrame.
-			BitmapFrame bitmap = (BitmapFrame)SquirrelsConversion.ConvertByteArrayToImageSource( imageBytes );
-
-			System.Windows.Forms.SaveFileDialog saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
-			saveFileDialog1.AddExtension = true;
-			saveFileDialog1.AutoUpgradeEnabled = true;
-			saveFileDialog1.DefaultExt = ".png";
-			saveFileDialog1.FileName = "Reflector Teacher Screenshot";
-			saveFileDialog1.InitialDirectory = Environment.GetFolderPath( Environment.SpecialFolder.Desktop );
-			saveFileDialog1.OverwritePrompt = true;
-			saveFileDialog1.Title = "Save Screenshot";
-			saveFileDialog1.Filter = "PNG File (.png)|*.png";
-
-			// The source window is brought forward before the modal save dialog opens. Without a
-			// visible window, the menu is shown instead.
-			if( deviceWindow != null && deviceWindow.IsVisible )
-			{
-				deviceWindow.Show();
-				deviceWindow.Activate();
-			}
-			else
-			{
-				MainWindowInstance.ShowMenu();
-			}
-
-			DialogResult result = saveFileDialog1.ShowDialog();
-			if( result == System.Windows.Forms.DialogResult.OK )
-			{
-				string fileName = saveFileDialog1.FileName;
-				// An existing file is deleted first. If the delete fails, a message is shown and
-				// nothing is written.
-				if( File.Exists( fileName ) )
-				{
-					try
-					{
-						File.Delete( fileName );
-					}
-					catch( Exception ex )
-					{
-						MessageWindow errorDialogWindow = new MessageWindow( "Could not overwrite the existing file: " + ex.Message );
-
-						if( deviceWindow != null && deviceWindow.IsVisible )
-						{
-							errorDialogWindow.Owner = deviceWindow;
-						}
-						errorDialogWindow.ShowDialog();
-
-						return;
-					}
-				}
-
-				try
-				{
-					using( System.IO.FileStream pngFileStream = new System.IO.FileStream( fileName, System.IO.FileMode.Create ) )
-					{
-						BitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-						pngBitmapEncoder.Frames.Add( bitmap );
-						pngBitmapEncoder.Save( pngFileStream );
-					}
-				}
-				catch( Exception ex )
-				{
-					MessageWindow errorDialogWindow = new MessageWindow( "Unable to save screenshot: " + ex.Message );
-
-					if( deviceWindow != null && deviceWindow.IsVisible )
-					{
-						errorDialogWindow.Owner = deviceWindow;
-					}
-					errorDialogWindow.ShowDialog();
-				}
-			}
 		}
 
 		private static void UpdateAudioInputDevices()
@@ -622,19 +518,6 @@ namespace Reflector
 			{
 				CloseConnection( device.ClientIndex, false, device, null );
 			}
-		}
-
-		internal static void UpdateDeviceWindowLayout( bool forceArrange )
-		{
-			// Stopping and restarting the timer means a burst of calls triggers one layout pass,
-			// one interval after the last call. A true `forceArrange` stays set, because a later
-			// false call never clears it.
-			UpdateDeviceWindowLayoutTimer.Stop();
-			if( forceArrange )
-			{
-				UpdateDeviceWindowLayoutForceArrange = true;
-			}
-			UpdateDeviceWindowLayoutTimer.Start();
 		}
 	}
 }

@@ -38,6 +38,7 @@ namespace Reflector
 
         private bool AbortShowWindow = false;
         private AboutWindow AboutWindowInstance = null;
+        private bool AllowReceivingVideosFromReflectorStudent = false;
         private bool AllowToClose = false;
         private Dictionary<string, OperationalStatus> BroadcastNetworkInterfaceStates = null;
         private DispatcherTimer CheckDisplaySizesTimer = null;
@@ -58,8 +59,6 @@ namespace Reflector
         private FullScreenBackgroundWindow FullScreenBackgroundWindowInstance = null;
         private bool InProcessOfManuallySettingValue = false;
         private bool IsCurrentlyRefreshingConnectedDevicesList = false;
-        private bool _IsReflectorClosing = false;
-
         private object IsReflectorClosingLock = new object();
         private bool IsCapturingScreen = false;
         private LiveStreamSetupWindow LiveStreamSetupWindowInstance = null;
@@ -84,6 +83,9 @@ namespace Reflector
         private static Dispatcher UiThreadDispatcher;
 
         internal static Dictionary<string, RFServerWrapper.RFWinAudioInputDevice> AudioInputDevices = null;
+        internal static DeviceWindow DeviceWindowThatStoppedRecording = null;
+        internal static bool IsLiveStreaming = false;
+        internal static LiveStreamData LiveStreamDataInstance = new LiveStreamData();
         /// <summary>
         /// Set once by the constructor, only after the AllowToOpen check passes.
         /// </summary>
@@ -92,12 +94,11 @@ namespace Reflector
         internal static double PrimaryScreenTaskbarSize = 0;
         internal static SquirrelsWPFObjects.SquirrelsWindowsEnvironment.TaskbarPosition PrimaryScreenTaskbarPosition = SquirrelsWPFObjects.SquirrelsWindowsEnvironment.TaskbarPosition.Unknown;
         internal static Rectangle PrimaryScreenWorkingArea = new Rectangle();
+        internal static RFServerWrapper.RFWinAudioInputDevice SelectedAudioInputDevice = null;
         internal static RFServerWrapper.RFServerWrapper ServerWrapper = null;
         internal static WebcamWindow[] WebcamPreviewWindows = null;
 
         internal static DispatcherTimer UpdateDeviceWindowLayoutTimer = null;
-
-        internal bool IsReflectorClosing { get { return _IsReflectorClosing; } }
 
         internal static Dictionary<string, RFServerWrapper.RFWinWebcamDevice> WebcamDevices = null;
 
@@ -344,6 +345,7 @@ namespace Reflector
             // unsubscribed. It is added after CheckDisplaySizes so the first change is handled
             // against values that already exist.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+            Microsoft.Win32.SystemEvents.TimeChanged += new EventHandler(SystemEvents_TimeChanged);
 
             // Make lists for in-app use
             AudioInputDevices = new Dictionary<string, RFServerWrapper.RFWinAudioInputDevice>();
@@ -524,6 +526,13 @@ namespace Reflector
             ShowMenu();
         }
 
+        private void ClearPairing_Click(object sender, RoutedEventArgs e)
+        {
+            Squirrels.Logger.P("[UX] User clicked Clear Pairing menu item");
+
+            ClearPairingInfo();
+        }
+
         private void ClearYouTubeAuth_Click(object sender, RoutedEventArgs e)
         {
             Squirrels.Logger.P("[UX] User clicked Clear YouTube Auth menu item");
@@ -621,7 +630,7 @@ namespace Reflector
 
             // Only devices that are visible and not streaming audio only have a window worth
             // bringing to the front; otherwise the click does nothing.
-            DeviceWindow deviceWindow = DeviceWindow.OpenDeviceWindows[id];
+            DeviceWindow deviceWindow = DeviceWindow.OpenDeviceWindows.ContainsKey(id) ? DeviceWindow.OpenDeviceWindows[id] : null;
 
             if (deviceWindow != null && deviceWindow.Device.ClientIsVisibleAndIsNotStreamingAudioOnly)
             {
@@ -714,6 +723,27 @@ namespace Reflector
             }
         }
 
+        private void DittoMainWindowInstance_Closed(object sender, EventArgs e)
+        {
+            Squirrels.Logger.P("Ditto main window closed");
+
+            DittoMainWindowInstance = null;
+        }
+
+        private void DittoPairingWindowInstance_Closed(object sender, EventArgs e)
+        {
+            Squirrels.Logger.P("Ditto pairing window closed");
+
+            DittoPairingWindowInstance = null;
+        }
+
+        private void EnterFullscreenMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Squirrels.Logger.P("[UX] User clicked Enter Fullscreen menu item");
+
+            SetDittoMainWindowFullscreenMode(true);
+        }
+
         private void EnterLicenseMenuItem_Click(object sender, RoutedEventArgs e)
         {
             Squirrels.Logger.P("[UX] User clicked enter license menu item");
@@ -723,6 +753,13 @@ namespace Reflector
             IsWaitingForContinueTrial = true;
 
             ShowTrialWindow(true);
+        }
+
+        private void ExitFullscreenMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            Squirrels.Logger.P("[UX] User clicked Exit Fullscreen menu item");
+
+            SetDittoMainWindowFullscreenMode(false);
         }
 
         private void ExitMenuItem_Click(object sender, RoutedEventArgs e)
