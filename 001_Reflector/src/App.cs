@@ -21,6 +21,7 @@ namespace Reflector
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            Device.APPVARIANTINFO = App.AppVariantInformation;
             SquirrelsWPFObjects.SquirrelsSettings.AppName = App.APPNAME;
             SquirrelsWindowsEnvironment.AppCurrent = Application.Current;
             // This throws if the assembly has no GuidAttribute, because GetValue(0) on an empty
