@@ -25,7 +25,7 @@ namespace RFServerWrapper
         private List<RFWinNetworkInterface> PriorityInterfaces;
 
         public bool usingSystemName { get; set; }
-        public bool DisplayCaptureEnabled { get { return false; } }
+        public bool DisplayCaptureEnabled { get; private set; }
 
         #region Engine
 
@@ -144,7 +144,7 @@ namespace RFServerWrapper
             }).ToList();
         }
 
-        private void Keep(object value, [CallerMemberName] string setting = null) { Settings[setting] = value; }
+        private void Keep(object value, [CallerMemberName] string setting = null) { lock (Settings) { Settings[setting] = value; } }
 
         #endregion
 
@@ -207,7 +207,7 @@ namespace RFServerWrapper
         /// <summary>
         /// The stand-in has nothing to capture the display for, so capture stays off.
         /// </summary>
-        public void ToggleDisplayCapture(bool enable) { }
+        public void ToggleDisplayCapture(bool enable) { DisplayCaptureEnabled = enable; }
 
         public byte[] TakeScreenshot(int clientIndex) { return null; }
         public List<RFWinAudioInputDevice> GetAudioInputDevices() { return new List<RFWinAudioInputDevice>(); }
