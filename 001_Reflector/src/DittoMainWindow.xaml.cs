@@ -119,25 +119,11 @@ namespace Reflector
         {
             bool show = ShowingSignage && MainWindow.MainWindowInstance.DittoShowConnectionInfo;
             ConnectionInfoBar.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
-            switch (MainWindow.MainWindowInstance.DittoConnectionInfoPosition)
-            {
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopLeft:
-                    ConnectionInfoBar.HorizontalAlignment = HorizontalAlignment.Left;
-                    ConnectionInfoBar.VerticalAlignment = VerticalAlignment.Top;
-                    break;
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopRight:
-                    ConnectionInfoBar.HorizontalAlignment = HorizontalAlignment.Right;
-                    ConnectionInfoBar.VerticalAlignment = VerticalAlignment.Top;
-                    break;
-                case WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionBottomRight:
-                    ConnectionInfoBar.HorizontalAlignment = HorizontalAlignment.Right;
-                    ConnectionInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
-                    break;
-                default:
-                    ConnectionInfoBar.HorizontalAlignment = HorizontalAlignment.Left;
-                    ConnectionInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
-                    break;
-            }
+            bool right;
+            bool top;
+            DittoMirroringConnectionInfoWindow.GetCorner(MainWindow.MainWindowInstance.DittoConnectionInfoPosition, out right, out top);
+            ConnectionInfoBar.HorizontalAlignment = right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+            ConnectionInfoBar.VerticalAlignment = top ? VerticalAlignment.Top : VerticalAlignment.Bottom;
         }
         internal void RefreshSignageAsync()
         {

@@ -87,6 +87,14 @@ namespace Reflector
             Matrix fromDevice = (source == null) ? Matrix.Identity : source.CompositionTarget.TransformFromDevice;
             return new Rect(fromDevice.Transform(new Point(screen.Bounds.Left, screen.Bounds.Top)), fromDevice.Transform(new Point(screen.Bounds.Right, screen.Bounds.Bottom)));
         }
+        /// <summary>
+        /// The corner a position names; an unknown position means bottom-left.
+        /// </summary>
+        internal static void GetCorner(WinDTReceiverConnectionInfoPosition position, out bool right, out bool top)
+        {
+            right = (position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopRight || position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionBottomRight);
+            top = (position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopLeft || position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopRight);
+        }
         #endregion
         #region Methods
         private void ShowInfo(Forms.Screen screen, string customUrl, string roomCode, WinDTReceiverConnectionInfoPosition position)
@@ -105,8 +113,9 @@ namespace Reflector
                 return;
             }
             Rect bounds = GetScreenBounds(this, Screen);
-            bool right = (Position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopRight || Position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionBottomRight);
-            bool top = (Position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopLeft || Position == WinDTReceiverConnectionInfoPosition.WinDTReceiverSignageConnectionInfoPositionTopRight);
+            bool right;
+            bool top;
+            GetCorner(Position, out right, out top);
             Left = right ? (bounds.Right - ActualWidth) : bounds.Left;
             Top = top ? bounds.Top : (bounds.Bottom - ActualHeight);
         }

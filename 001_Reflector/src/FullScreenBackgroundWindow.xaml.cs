@@ -66,13 +66,11 @@ namespace Reflector
                 return;
             }
 
-            Matrix fromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
-            Point topLeft = fromDevice.Transform(new Point(Screen.Bounds.Left, Screen.Bounds.Top));
-            Point bottomRight = fromDevice.Transform(new Point(Screen.Bounds.Right, Screen.Bounds.Bottom));
-            Left = topLeft.X;
-            Top = topLeft.Y;
-            Width = bottomRight.X - topLeft.X;
-            Height = bottomRight.Y - topLeft.Y;
+            Rect bounds = DittoMirroringConnectionInfoWindow.GetScreenBounds(this, Screen);
+            Left = bounds.Left;
+            Top = bounds.Top;
+            Width = bounds.Width;
+            Height = bounds.Height;
         }
         #endregion
 
