@@ -297,7 +297,7 @@ namespace Reflector
             string airplayPassword = ReflectorSettings.AirPlayPassword;
 
             // Handle not needing password
-            if (ReflectorSettings.AirPlaySecurityMode != RFServerWrapper.RFServerWrapperAirPlaySecurityMode.Password)
+            if (ReflectorSettings.AirPlaySecurityMode != RFServerWrapper.RFServerWrapperAirPlaySecurityMode.Password && ReflectorSettings.Security != RFServerWrapper.RFServerWrapperPasswordMode.RFServerWrapperPasswordModeSpecifyPassword)
             {
                 airplayPassword = null;
             }

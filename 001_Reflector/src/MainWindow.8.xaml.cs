@@ -1081,9 +1081,9 @@ namespace Reflector
 			
 			// The background is re-applied only while full screen is open, since the background
 			// window exists only then.
-			if (IsFullScreen)
+			if (IsFullScreen && FullScreenBackgroundWindowInstance != null)
 			{
-				FullScreenBackgroundWindow.RefreshFullscreenBackgrounds();
+				FullScreenBackgroundWindowInstance.ApplyBackground();
 			}
 
 			ServerWrapper.EndTransaction();
