@@ -21,8 +21,6 @@ namespace RFServerWrapper
         private readonly Dictionary<string, string>[] KVStores = { new Dictionary<string, string>(), new Dictionary<string, string>() };
         private string KVStoreFolder;
         private string DittoLastErrorMessage;
-        private List<RFWinNetworkInterface> IncludedInterfaces;
-        private List<RFWinNetworkInterface> PriorityInterfaces;
 
         public bool usingSystemName { get; set; }
         public bool DisplayCaptureEnabled { get; private set; }
@@ -124,24 +122,42 @@ namespace RFServerWrapper
             Keep(new object[] { mode, quality, width, height, frameRate, resolution, secondMode, secondQuality });
         }
 
+        /// <summary>
+        /// Keeps the interfaces' ids in the saved key-value store; a null list is no list.
+        /// </summary>
         public void SetNetworkInterfaces(List<RFWinNetworkInterface> includedInterfaces, List<RFWinNetworkInterface> priorityInterfaces)
         {
-            IncludedInterfaces = includedInterfaces;
-            PriorityInterfaces = priorityInterfaces;
+            KeepInterfaceIds("IncludedNetworkInterfaces", includedInterfaces);
+            KeepInterfaceIds("PriorityNetworkInterfaces", priorityInterfaces);
+            SaveKVStores();
         }
 
         /// <summary>
-        /// This computer's interfaces; with no included list set, every interface is included.
+        /// This computer's interfaces; with no included list kept, every interface is included.
         /// </summary>
         public List<RFWinNetworkInterface> GetNetworkInterfaces()
         {
+            string included = GetValueFromSQKVStore("IncludedNetworkInterfaces", false);
+            string priority = GetValueFromSQKVStore("PriorityNetworkInterfaces", false);
             return NetworkInterface.GetAllNetworkInterfaces().Select(nic => new RFWinNetworkInterface
             {
                 Id = nic.Id,
                 Name = nic.Name,
-                IsIncluded = IncludedInterfaces == null || IncludedInterfaces.Exists(i => i.Id == nic.Id),
-                IsPriority = PriorityInterfaces != null && PriorityInterfaces.Exists(i => i.Id == nic.Id)
+                IsIncluded = included == null || included.Split(',').Contains(nic.Id),
+                IsPriority = priority != null && priority.Split(',').Contains(nic.Id)
             }).ToList();
+        }
+
+        private void KeepInterfaceIds(string key, List<RFWinNetworkInterface> interfaces)
+        {
+            if (interfaces == null)
+            {
+                KVStores[0].Remove(key);
+            }
+            else
+            {
+                KVStores[0][key] = string.Join(",", interfaces.Select(i => i.Id));
+            }
         }
 
         private void Keep(object value, [CallerMemberName] string setting = null) { lock (Settings) { Settings[setting] = value; } }
@@ -205,9 +221,13 @@ namespace RFServerWrapper
         public void ToggleCameraRecording(bool record) { }
 
         /// <summary>
-        /// The stand-in has nothing to capture the display for, so capture stays off.
+        /// Keeps the flag and reports it to the program; the stand-in captures nothing.
         /// </summary>
-        public void ToggleDisplayCapture(bool enable) { DisplayCaptureEnabled = enable; }
+        public void ToggleDisplayCapture(bool enable)
+        {
+            DisplayCaptureEnabled = enable;
+            Callback.RFServerWrapperDisplayCaptureToggled(enable);
+        }
 
         public byte[] TakeScreenshot(int clientIndex) { return null; }
         public List<RFWinAudioInputDevice> GetAudioInputDevices() { return new List<RFWinAudioInputDevice>(); }
