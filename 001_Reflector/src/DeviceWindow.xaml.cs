@@ -198,8 +198,8 @@ namespace Reflector
         }
 
         /// <summary>
-        /// Opens the frame choices (the same menu MainWindow builds for the device list) and the
-        /// scalings with their shortcuts.
+        /// Opens the frame choices (the same menu MainWindow builds for the device list), the
+        /// scalings with their shortcuts, the forced orientations and a screenshot.
         /// </summary>
         private void DeviceWindow_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -225,6 +225,24 @@ namespace Reflector
                 scalingMenuItem.Click += ScalingMenuItem_Click;
                 menu.Items.Add(scalingMenuItem);
             }
+
+            menu.Items.Add(new Separator());
+            foreach (RFServerWrapperDeviceOrientation orientation in Enum.GetValues(typeof(RFServerWrapperDeviceOrientation)))
+            {
+                MenuItem orientationMenuItem = new MenuItem();
+                orientationMenuItem.Header = orientation.ToString();
+                orientationMenuItem.IsCheckable = true;
+                orientationMenuItem.IsChecked = (orientation == SelectedOrientation);
+                orientationMenuItem.Tag = orientation;
+                orientationMenuItem.Click += OrientationMenuItem_Click;
+                menu.Items.Add(orientationMenuItem);
+            }
+
+            menu.Items.Add(new Separator());
+            MenuItem screenshotMenuItem = new MenuItem();
+            screenshotMenuItem.Header = "Take Screenshot";
+            screenshotMenuItem.Click += ScreenshotMenuItem_Click;
+            menu.Items.Add(screenshotMenuItem);
 
             menu.PlacementTarget = this;
             menu.IsOpen = true;
@@ -318,6 +336,13 @@ namespace Reflector
             ExecuteShowFrameCommand(false, true);
         }
 
+        private void OrientationMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            RFServerWrapperDeviceOrientation orientation = (RFServerWrapperDeviceOrientation)((MenuItem)sender).Tag;
+            MainWindow.SetForcedOrientation(Device, orientation, Device.ClientCurrentlyStreaming);
+            SetOrientation(orientation, true);
+        }
+
         private void RecordingTimer_Tick(object sender, EventArgs e)
         {
             RecordingRunningTime = RecordingRunningTime + 1;
@@ -327,6 +352,11 @@ namespace Reflector
         {
             DeviceScaling scaling = (DeviceScaling)((MenuItem)sender).Tag;
             SetSelectedDeviceScaling((DeviceScaling.Scalings)(int)scaling.Scaling, true);
+        }
+
+        private void ScreenshotMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow.TakeDeviceScreenshot(Device.ClientIndex, this);
         }
 
         private void VideoPlayPauseButton_Click(object sender, RoutedEventArgs e)

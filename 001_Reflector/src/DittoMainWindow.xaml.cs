@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -69,6 +71,16 @@ namespace Reflector
             DimmerTimer.Stop();
             SignageMedia.Close();
         }
+        /// <summary>
+        /// The settings menu, with its Enter/Exit Fullscreen item for this window.
+        /// </summary>
+        private void DittoMainWindow_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ContextMenu menu = MainWindow.GetContextMenu();
+            menu.PlacementTarget = this;
+            menu.IsOpen = true;
+        }
+
         private void DimmerTimer_Tick(object sender, EventArgs e)
         {
             DimmerTimer.Stop();

@@ -88,6 +88,7 @@ namespace Reflector
             }
             if (MoveFile(path, dlg.FileName))
             {
+                AllowToClose = true;
                 SaveFolder = Path.GetDirectoryName(dlg.FileName);
                 MoveAuxiliaryFiles();
             }
