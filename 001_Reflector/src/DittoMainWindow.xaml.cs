@@ -80,7 +80,6 @@ namespace Reflector
             menu.PlacementTarget = this;
             menu.IsOpen = true;
         }
-
         private void DimmerTimer_Tick(object sender, EventArgs e)
         {
             DimmerTimer.Stop();
