@@ -125,6 +125,7 @@ namespace Reflector
                     updateStatsUrl = App.UPDATESTATSURL32;
                 }
                 App.UpdaterInstance = new SquirrelsUpdater(updateUrl, Assembly.GetEntryAssembly(), true, updateStatsUrl, App.GetIcon());
+                App.UpdaterInstance.ForceTLS12 = true;
                 App.UpdaterInstance.AppWillHandleClosing = true;
                 App.UpdaterInstance.InstallingUpdate += App.UpdaterInstance_InstallingUpdate;
                 App.UpdaterInitialized = true;

@@ -108,10 +108,12 @@ namespace Reflector
             // wrapper is logged.
             Exception exceptionToLog = new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN", exception);
 
-            GracefullyHandleException(exceptionToLog);
+            // This handler runs on the thread that threw, so the error window and the shutdown
+            // are run on the UI thread.
+            Dispatcher.Invoke(() => GracefullyHandleException(exceptionToLog));
 
             App thisApp = (App)System.Windows.Application.Current;
-            System.Windows.Application.Current.Shutdown();
+            Dispatcher.Invoke(() => System.Windows.Application.Current.Shutdown());
         }
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
@@ -151,9 +153,9 @@ namespace Reflector
             }
             
             DateTime errorTime = DateTime.Now;
-            // "hh" is a 12-hour clock, so 01:05:09 and 13:05:09 both give "010509". Because the
+            // "HH" is a 24-hour clock, so 01:05:09 and 13:05:09 stay apart. Because the
             // writer opens in append mode, a repeated name adds to the existing file.
-            string errorLogFileName = "ReflectorTeacherError_" + errorTime.ToString("yyyyMMddhhmmss") + ".log";
+            string errorLogFileName = "ReflectorTeacherError_" + errorTime.ToString("yyyyMMddHHmmss") + ".log";
             string errorLogFolder = SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(ReflectorRegistrySettings.UseRoamingFolder);
             string errorLogFullPath = System.IO.Path.Combine(errorLogFolder, errorLogFileName);
             

@@ -650,7 +650,12 @@ namespace Reflector
 				{
 					// CheckDeviceSavedStartupVisibility does not open the prompt when
 					// promptedByCore is true, so the prompt is shown here.
-					ShowPromptToApproveWindow(device);
+					// A remembered "disconnect" answer has already closed the connection and
+					// dropped the device, so it gets no prompt.
+					if (ConnectedDevicesWaitingOnPrompt.ContainsKey(device.ClientIndex))
+					{
+						ShowPromptToApproveWindow(device);
+					}
 					return;
 				}
 			}
@@ -797,9 +802,9 @@ namespace Reflector
 				string[] deviceId3 = kvp.Key;
 				if (deviceId3.Count() == size)
 				{
-					// Any one equal id position counts as a match, and the first such entry ends
+					// Any one equal, non-empty id position counts as a match, and the first such entry ends
 					// the search.
-					if (deviceId3[0] == clientVid || deviceId3[1] == deviceId || deviceId3[2] == serialNumber)
+					if ((string.IsNullOrEmpty(clientVid) == false && deviceId3[0] == clientVid) || (string.IsNullOrEmpty(deviceId) == false && deviceId3[1] == deviceId) || (string.IsNullOrEmpty(serialNumber) == false && deviceId3[2] == serialNumber))
 					{
 						foundMatch = true;
 						foundMatchedItem = deviceId3;

@@ -45,11 +45,11 @@ namespace Reflector
                 Device d = null;
                 if (this.ConnectedDevices.TryGetValue(clientIndex, out d) && d != null)
                 {
-                    if (DeviceWindow.OpenDeviceWindows == null)
-                        return;
                     // The position is stored on the device even if no window is open for it, so a
                     // window opened later can read it.
                     d.VideoPosition = position;
+                    if (DeviceWindow.OpenDeviceWindows == null)
+                        return;
 
                     DeviceWindow deviceWindow = null;
                     DeviceWindow.OpenDeviceWindows.TryGetValue(clientIndex, out deviceWindow);

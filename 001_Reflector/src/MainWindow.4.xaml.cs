@@ -100,7 +100,7 @@ namespace Reflector
             string[] approvedDeviceIds = null;
             string matchedIdString = null;
 
-            // Matching uses OR across the three ids, so one equal field is enough. When several
+            // Matching uses OR across the three ids, so one equal, non-blank field is enough. When several
             // fields match, hostName takes priority over deviceId, and deviceId over
             // fullDescription.
             foreach (KeyValuePair<string[], Device.PromptResults> pair in DevicesPromptedAndApproved)
@@ -110,18 +110,18 @@ namespace Reflector
 
                 if (idStrings.Count<string>() == length)
                 {
-                    if (((idStrings[0] == hostName) || (idStrings[1] == deviceId) || (idStrings[2] == fullDescription)))
+                    if (((!string.IsNullOrWhiteSpace(hostName) && idStrings[0] == hostName) || (!string.IsNullOrWhiteSpace(deviceId) && idStrings[1] == deviceId) || (!string.IsNullOrWhiteSpace(fullDescription) && idStrings[2] == fullDescription)))
                     {
                         hasMatch = true;
                         approvedDeviceIds = idStrings;
 
-                        if (idStrings[0] == hostName)
+                        if (!string.IsNullOrWhiteSpace(hostName) && idStrings[0] == hostName)
                         {
                             matchedIdString = hostName;
 
                             break;
                         }
-                        else if (idStrings[1] == deviceId)
+                        else if (!string.IsNullOrWhiteSpace(deviceId) && idStrings[1] == deviceId)
                         {
                             matchedIdString = deviceId;
 

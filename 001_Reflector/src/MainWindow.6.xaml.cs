@@ -61,6 +61,7 @@ namespace Reflector
             // snapshot.
             if (allScreens == null)
             {
+                IsUpdatingLayout = false;
                 return;
             }
             // Calculate the layout of the device windows on each monitor.
@@ -237,6 +238,7 @@ namespace Reflector
                         updateLayoutScreen.xy = updateLayoutScreen.source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(updateLayoutScreen.frame.X, updateLayoutScreen.frame.Y));
                         updateLayoutScreen.wh = updateLayoutScreen.source.CompositionTarget.TransformFromDevice.Transform(new System.Windows.Point(updateLayoutScreen.frame.Width, updateLayoutScreen.frame.Height));
                     }
+                    updateLayoutScreen.source.Dispose();
                 });
 
                 // If the control window is on the monitor, we need to remove its space from the layout calculations
@@ -296,6 +298,7 @@ namespace Reflector
             if (DeviceWindow.OpenDeviceWindows == null || DeviceWindow.OpenDeviceWindows.Count < 1)
             {
                 Logger.V("[UX] [DVCLAYOUT] Not updating window layout.  No open device windows.");
+                IsUpdatingLayout = false;
                 return;
             }
             List<int> keys = DeviceWindow.OpenDeviceWindows.Keys.ToList();
@@ -307,6 +310,7 @@ namespace Reflector
                 // taken, the whole pass stops here rather than skipping that window.
                 if (!DeviceWindow.OpenDeviceWindows.ContainsKey(keys[i]))
                 {
+                    IsUpdatingLayout = false;
                     return;
                 }
                 deviceWindow.window = DeviceWindow.OpenDeviceWindows[keys[i]];
@@ -319,6 +323,7 @@ namespace Reflector
                     // is never called.
                     if (deviceWindow.window.InProcessOfManuallySettingValue)
                     {
+                        IsUpdatingLayout = false;
                         return;
                     }
                     var layoutDevice = new RFWinLayoutDevice();
@@ -439,10 +444,9 @@ namespace Reflector
 
                 // context holds the dictionary key stored when the device was gathered, which ties
                 // each result back to its window.
-                if (DeviceWindow.OpenDeviceWindows != null
-                    && DeviceWindow.OpenDeviceWindows.ContainsKey((layoutDevices[i].context)))
+                if (DeviceWindow.OpenDeviceWindows != null)
                 {
-                    deviceWindow.window = DeviceWindow.OpenDeviceWindows[layoutDevices[i].context];
+                    DeviceWindow.OpenDeviceWindows.TryGetValue(layoutDevices[i].context, out deviceWindow.window);
                 }
 
                 // The window is looked up again by its context key, because it may have closed
@@ -505,8 +509,7 @@ namespace Reflector
                             deviceWindow.window.UpdateLayout();
                             deviceWindow.window.UpdateMinMaxSizes(false);
                         });
-                        // If the UI-thread update throws, this reset is skipped and the flag stays
-                        // true for that window.
+                        // If the UI-thread update throws, the catch below lowers the flag instead.
                         deviceWindow.window.InProcessOfManuallySettingValue = false;
 
                         // Logging
@@ -518,6 +521,7 @@ namespace Reflector
                     }
                     catch (Exception ex)
                     {
+                        deviceWindow.window.InProcessOfManuallySettingValue = false;
                         Logger.E("[UX] [DVCLAYOUT] Exception while updating device window " + i.ToString() + " with layout engine: " + ex.Message);
                     }
 
@@ -876,6 +880,7 @@ namespace Reflector
                 if (key != null)
                 {
                     valueObj = key.GetValue(MiracastPlayToReceiverAutoEnabledValue);
+                    key.Close();
                 }
                 if ((valueObj != null) && (valueObj is int))
                 {

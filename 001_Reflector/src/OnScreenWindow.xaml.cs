@@ -81,6 +81,7 @@ namespace Reflector
             // scaling, 1920 device pixels become 1280 units.
             ptScreenOrigin = hwndS.CompositionTarget.TransformFromDevice.Transform(new Point(bounds.X, bounds.Y));
             ptScreenSize = hwndS.CompositionTarget.TransformFromDevice.Transform(new Point(bounds.Width, bounds.Height));
+            hwndS.Dispose();
 
             double positionX = ptScreenOrigin.X;
             double positionY = ptScreenOrigin.Y;

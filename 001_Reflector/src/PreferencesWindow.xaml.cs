@@ -720,9 +720,9 @@ namespace Reflector
                 }
             }
 
-            // Only values strictly between the two bounds are shown. A stored 0, meaning no custom
+            // Only values within the two bounds are shown. A stored 0, meaning no custom
             // port, leaves the box empty, and an empty box saves back as 0.
-            if (ReflectorSettings.CustomBaseAudioPort < MAXBASEPORT && ReflectorSettings.CustomBaseAudioPort > MINBASEPORT)
+            if (ReflectorSettings.CustomBaseAudioPort <= MAXBASEPORT && ReflectorSettings.CustomBaseAudioPort >= MINBASEPORT)
             {
                 CustomBaseAudioPortTextBox.Text = ReflectorSettings.CustomBaseAudioPort.ToString();
             }
@@ -895,7 +895,7 @@ namespace Reflector
                 }
             }
 
-            ShowQuickConnectWindowCheckBox.IsChecked = ReflectorSettings.ShowQuickConnectWindowOnStartup;
+            ShowQuickConnectWindowCheckBox.IsChecked = ReflectorSettings.ShowQuickConnectWindowOnStartup || ReflectorRegistrySettings.ShowQuickConnectAtStartup;
             DesktopBackgroundRadioButton.IsChecked = ReflectorSettings.UseDesktopBackground;
             UseClassicRendererCheckBox.IsChecked = ReflectorRegistrySettings.UseClassicRenderer;
             UseLocalizationCheckBox.IsChecked = ReflectorRegistrySettings.UseLocalization;

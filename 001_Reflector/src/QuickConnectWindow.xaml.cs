@@ -84,7 +84,8 @@ namespace Reflector
             {
                 // When owned, the window takes the full working-area height of the monitor holding
                 // this window and centres on it.
-                h = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea.Height;
+                // The height is in device pixels and is converted to WPF units.
+                h = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea.Height * PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.M22;
                 QRCodeWindowInstance.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             }
             else
