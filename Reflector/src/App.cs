@@ -146,8 +146,8 @@ namespace Reflector
         internal static string GetAppVersion()
         {
             FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            string newLine = " " + versionInfo.FileMajorPart.ToString() + "." + versionInfo.FileMinorPart.ToString() + "." + versionInfo.FileBuildPart.ToString();
-            return newLine + " (" + versionInfo.FileVersion + ")";
+            string versionText = " " + versionInfo.FileMajorPart.ToString() + "." + versionInfo.FileMinorPart.ToString() + "." + versionInfo.FileBuildPart.ToString();
+            return versionText + " (" + versionInfo.FileVersion + ")";
         }
 
         internal static ImageSource GetProductVariantImageSource(string path)

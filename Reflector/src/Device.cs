@@ -651,8 +651,8 @@ namespace Reflector {
         /// </summary>
         internal void GetPossibleIds(out string clientId, out string typeAndNameId) {
 
-            string meaninglessVariableNoOneCaresAbout = null;
-            GetPossibleIds(out clientId, out typeAndNameId, out meaninglessVariableNoOneCaresAbout);
+            string unusedIndexAndName = null;
+            GetPossibleIds(out clientId, out typeAndNameId, out unusedIndexAndName);
         }
 
         /// <summary>
@@ -674,13 +674,13 @@ namespace Reflector {
 
                 // A type of None gives no type part, so typeAndNameId stays null for that client.
                 // Otherwise the enum member name is used, as in "IPhoneX".
-                string receiverDeviceTypeString = ((long)ClientConnectionDeviceType == (long)RFWinClientDeviceType.None) ? null : ClientConnectionDeviceType.ToString();
+                string clientDeviceTypeString = ((long)ClientConnectionDeviceType == (long)RFWinClientDeviceType.None) ? null : ClientConnectionDeviceType.ToString();
 
                 string clientNameString = string.IsNullOrWhiteSpace(_Client.Name) ? null : SquirrelsConversion.ConvertSpecialChars(_Client.Name, true);
 
                 // typeAndNameId needs both a type and a name. indexAndName needs only the name.
-                if (!string.IsNullOrWhiteSpace(receiverDeviceTypeString) && !string.IsNullOrWhiteSpace(clientNameString)) {
-                    typeAndNameId = receiverDeviceTypeString + "_" + clientNameString;
+                if (!string.IsNullOrWhiteSpace(clientDeviceTypeString) && !string.IsNullOrWhiteSpace(clientNameString)) {
+                    typeAndNameId = clientDeviceTypeString + "_" + clientNameString;
                 }
 
                 if (!string.IsNullOrWhiteSpace(clientNameString)) {

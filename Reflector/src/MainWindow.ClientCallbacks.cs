@@ -217,12 +217,12 @@ namespace Reflector
                     }
                     catch (Exception exception)
                     {
-                        MessageWindow messageWindow2 = new MessageWindow("Could not overwrite the existing file: " + exception.Message);
+                        MessageWindow overwriteErrorWindow = new MessageWindow("Could not overwrite the existing file: " + exception.Message);
                         if (deviceWindow != null && deviceWindow.IsVisible)
                         {
-                            messageWindow2.Owner = deviceWindow;
+                            overwriteErrorWindow.Owner = deviceWindow;
                         }
-                        messageWindow2.ShowDialog();
+                        overwriteErrorWindow.ShowDialog();
                         return;
                     }
                 }

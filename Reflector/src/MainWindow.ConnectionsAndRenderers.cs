@@ -523,14 +523,14 @@ namespace Reflector
                 return null;
             }
 
-            List<Device.DeviceTypes> availibleDeviceTypes = new List<Device.DeviceTypes>();
+            List<Device.DeviceTypes> availableDeviceTypes = new List<Device.DeviceTypes>();
             // Distinct frame types, kept in the order of their ordering index. This order sets the
             // order of the top-level menu entries.
             foreach (DeviceFrame dvcFrm in frame.AlternateDeviceFrames.OrderBy((DeviceFrame f) => f.DeviceTypeOrderingIndex))
             {
-                if (!availibleDeviceTypes.Contains(dvcFrm.DeviceType))
+                if (!availableDeviceTypes.Contains(dvcFrm.DeviceType))
                 {
-                    availibleDeviceTypes.Add(dvcFrm.DeviceType);
+                    availableDeviceTypes.Add(dvcFrm.DeviceType);
                 }
             }
 
@@ -602,9 +602,9 @@ namespace Reflector
 
                 // With more than one frame type, each type becomes a submenu of its frames. With
                 // exactly one, its frames are added directly at the top level.
-                if (availibleDeviceTypes.Count > 1)
+                if (availableDeviceTypes.Count > 1)
                 {
-                    foreach (Device.DeviceTypes deviceType in availibleDeviceTypes)
+                    foreach (Device.DeviceTypes deviceType in availableDeviceTypes)
                     {
                         MenuItem deviceTypeMenuItem = new MenuItem();
 
@@ -664,7 +664,7 @@ namespace Reflector
                 }
                 else
                 {
-                    Device.DeviceTypes deviceType = availibleDeviceTypes[0];
+                    Device.DeviceTypes deviceType = availableDeviceTypes[0];
 
                     IEnumerable<DeviceFrame> childrenFrames = frame.AlternateDeviceFrames.Where((DeviceFrame dvcFrm) => dvcFrm.DeviceType == deviceType);
 
@@ -741,14 +741,14 @@ namespace Reflector
             }
             slider.ValueChanged += voiceOverVolumeSliderValueChangedEventHandler;
 
-            MenuItem voiceoverVolumMenuItem = new MenuItem();
-            voiceoverVolumMenuItem.Icon = icon;
-            voiceoverVolumMenuItem.Header = slider;
-            voiceoverVolumMenuItem.IsCheckable = false;
+            MenuItem voiceOverVolumeMenuItem = new MenuItem();
+            voiceOverVolumeMenuItem.Icon = icon;
+            voiceOverVolumeMenuItem.Header = slider;
+            voiceOverVolumeMenuItem.IsCheckable = false;
             // Keeps the menu open while the slider is dragged.
-            voiceoverVolumMenuItem.StaysOpenOnClick = true;
+            voiceOverVolumeMenuItem.StaysOpenOnClick = true;
 
-            contextMenu.Items.Add(voiceoverVolumMenuItem);
+            contextMenu.Items.Add(voiceOverVolumeMenuItem);
             contextMenu.Items.Add(new Separator());
 
             MenuItem noneMenuItem = new MenuItem();

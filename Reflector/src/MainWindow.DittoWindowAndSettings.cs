@@ -450,7 +450,7 @@ namespace Reflector
 		/// fullscreen; hiding an already hidden taskbar returns true without calling the shell
 		/// again. A null result from GetIsTaskbarHidden falls through and hides it.
 		/// </summary>
-		private bool RefreshTasbkarState(bool show)
+		private bool RefreshTaskbarState(bool show)
 		{
 			// If we want to hide it, but it's already hidden, don't need to
 			//  do that again.

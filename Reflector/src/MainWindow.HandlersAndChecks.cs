@@ -799,22 +799,22 @@ namespace Reflector
 			// Keys are arrays, so matching is done by scanning and comparing elements.
 			foreach (KeyValuePair<string[], Device.PromptResults> kvp in DevicesPromptedAndApproved)
 			{
-				string[] deviceId3 = kvp.Key;
-				if (deviceId3.Count() == size)
+				string[] storedIds = kvp.Key;
+				if (storedIds.Count() == size)
 				{
 					// Any one equal, non-empty id position counts as a match, and the first such entry ends
 					// the search.
-					if ((string.IsNullOrEmpty(clientVid) == false && deviceId3[0] == clientVid) || (string.IsNullOrEmpty(deviceId) == false && deviceId3[1] == deviceId) || (string.IsNullOrEmpty(serialNumber) == false && deviceId3[2] == serialNumber))
+					if ((string.IsNullOrEmpty(clientVid) == false && storedIds[0] == clientVid) || (string.IsNullOrEmpty(deviceId) == false && storedIds[1] == deviceId) || (string.IsNullOrEmpty(serialNumber) == false && storedIds[2] == serialNumber))
 					{
 						foundMatch = true;
-						foundMatchedItem = deviceId3;
+						foundMatchedItem = storedIds;
 						promptResult = kvp.Value;
-						if (string.IsNullOrEmpty(clientVid) == false && deviceId3[0] == clientVid)
+						if (string.IsNullOrEmpty(clientVid) == false && storedIds[0] == clientVid)
 						{
 							foundClientVidMatch = true;
 							matchedOn = clientVid;
 						}
-						if (string.IsNullOrEmpty(deviceId) == false && deviceId3[1] == deviceId)
+						if (string.IsNullOrEmpty(deviceId) == false && storedIds[1] == deviceId)
 						{
 							foundDeviceIdMatch = true;
 							if (string.IsNullOrEmpty(matchedOn) == true)
@@ -822,7 +822,7 @@ namespace Reflector
 								matchedOn = deviceId;
 							}
 						}
-						if (string.IsNullOrEmpty(serialNumber) == false && deviceId3[2] == serialNumber)
+						if (string.IsNullOrEmpty(serialNumber) == false && storedIds[2] == serialNumber)
 						{
 							foundSerialNumberMatch = true;
 							if (string.IsNullOrEmpty(matchedOn) == true)

@@ -85,7 +85,7 @@ namespace Reflector
                 {
                     double left = double.NaN;
                     double top = double.NaN;
-                    Nullable<System.Drawing.Rectangle> tempWorkingArea = null;
+                    Nullable<System.Drawing.Rectangle> controlWindowWorkingArea = null;
                     UiThreadDispatcher.Invoke(() =>
                     {
                         left = MainWindowInstance.Left;
@@ -96,7 +96,7 @@ namespace Reflector
                         if (System.Windows.Forms.Screen.FromHandle(helper.Handle) != null)
                         {
                             mainWindow.controlWindowScreen = System.Windows.Forms.Screen.FromHandle(helper.Handle);
-                            tempWorkingArea = mainWindow.controlWindowScreen.WorkingArea;
+                            controlWindowWorkingArea = mainWindow.controlWindowScreen.WorkingArea;
                         }
                     });
 
@@ -107,7 +107,7 @@ namespace Reflector
                     Logger.V("[UX] [DVCLAYOUT]      window.ActualWidth                  = " + mainWindow.controlWindowWidth.ToString());
                     Logger.V("[UX] [DVCLAYOUT]      window.ActualHeight                 = " + mainWindow.controlWindowHeight.ToString());
                     if ((double.IsNaN(left)) || (double.IsNaN(top)) || (double.IsNaN(mainWindow.controlWindowWidth)) || (double.IsNaN(mainWindow.controlWindowHeight))
-                        || (mainWindow.controlWindowScreen == null) || (tempWorkingArea == null))
+                        || (mainWindow.controlWindowScreen == null) || (controlWindowWorkingArea == null))
                     {
                         Logger.E("[UX] [DVCLAYOUT] Unable to get current control window properties.  Will not adjust its layout.");
                         // With the screen cleared and the direction still NONE, no space is
@@ -116,7 +116,7 @@ namespace Reflector
                     }
                     else
                     {
-                        System.Drawing.Rectangle controlWindowScreenWorkingArea = (System.Drawing.Rectangle)tempWorkingArea;
+                        System.Drawing.Rectangle controlWindowScreenWorkingArea = (System.Drawing.Rectangle)controlWindowWorkingArea;
                         Logger.V("[UX] [DVCLAYOUT]      controlWindowScreen.Left            = " + controlWindowScreenWorkingArea.Left.ToString());
                         Logger.V("[UX] [DVCLAYOUT]      controlWindowScreen.Top             = " + controlWindowScreenWorkingArea.Top.ToString());
                         Logger.V("[UX] [DVCLAYOUT]      controlWindowScreen.Right           = " + controlWindowScreenWorkingArea.Right.ToString());
@@ -576,21 +576,21 @@ namespace Reflector
         }
 
         /// <summary>
-        /// An explicit size wins. When wo is given, it and ho are converted with Convert.ToInt32,
-        /// which rounds halves to even (1279.5 becomes 1280) and turns a null ho into 0. Only when
-        /// wo is null does the selected resolution preset fill in the size.
+        /// An explicit size wins. When requestedWidth is given, it and requestedHeight are converted with Convert.ToInt32,
+        /// which rounds halves to even (1279.5 becomes 1280) and turns a null requestedHeight into 0. Only when
+        /// requestedWidth is null does the selected resolution preset fill in the size.
         /// </summary>
-        internal static void UpdateServerWithRecordingSettings(object wo, object ho)
+        internal static void UpdateServerWithRecordingSettings(object requestedWidth, object requestedHeight)
         {
             int width = 0;
             int height = 0;
             float frameRate = 0;
             bool isAutomatic = false;
 
-            if (wo != null)
+            if (requestedWidth != null)
             {
-                width = System.Convert.ToInt32(wo);
-                height = System.Convert.ToInt32(ho);
+                width = System.Convert.ToInt32(requestedWidth);
+                height = System.Convert.ToInt32(requestedHeight);
                 isAutomatic = false;
             }
             else {

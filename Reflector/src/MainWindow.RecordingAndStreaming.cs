@@ -356,9 +356,9 @@ namespace Reflector
 			ServerWrapper.StopRecordingClient( clientIndex );
 
 			bool anotherDeviceIsRecording = false;
-			foreach( DeviceWindow deviceWindow1 in DeviceWindow.OpenDeviceWindows.Values )
+			foreach( DeviceWindow otherDeviceWindow in DeviceWindow.OpenDeviceWindows.Values )
 			{
-				if( deviceWindow1 != deviceWindow && deviceWindow1.Device.IsRecording )
+				if( otherDeviceWindow != deviceWindow && otherDeviceWindow.Device.IsRecording )
 				{
 					anotherDeviceIsRecording = true;
 					break;

@@ -429,7 +429,7 @@ namespace Reflector
 
             // The return value is ignored, so the taskbar can stay hidden if the room display
             // window is still fullscreen.
-            RefreshTasbkarState(!openFullScreen);
+            RefreshTaskbarState(!openFullScreen);
             RedisplayDeviceWindows();
             UpdateDeviceWindowLayout(true);
             RefreshDittoMirroringConnectionInfoWindows();

@@ -102,7 +102,7 @@ namespace Reflector
             {
                 if (NetworkInterfaces != null && NetworkInterfaces.Count > 0)
                 {
-                    List<String> idsToBeRemoved = new List<string>();
+                    List<String> enabledInterfaceIds = new List<string>();
                     List<String> idsToBeMadePreferred = new List<string>();
 
                     // Ids of enabled interfaces go in the first list and preferred ones in the
@@ -111,7 +111,7 @@ namespace Reflector
                     {
                         if (networkInterface.IsEnabled)
                         {
-                            idsToBeRemoved.Add(networkInterface.Id);
+                            enabledInterfaceIds.Add(networkInterface.Id);
                         }
                         if (networkInterface.IsPreferred)
                         {
@@ -119,7 +119,7 @@ namespace Reflector
                         }
                     }
 
-                    SaveNetworkInterfaces(idsToBeRemoved, idsToBeMadePreferred);
+                    SaveNetworkInterfaces(enabledInterfaceIds, idsToBeMadePreferred);
                 }
             }
 

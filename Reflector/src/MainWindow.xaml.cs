@@ -256,11 +256,11 @@ namespace Reflector
                 // Check the Program Data folder for a file created during silent install of an offline installer
                 else
                 {
-                    string sik = SquirrelsWPFObjects.SquirrelsProgramData.GetSilentInstallKey();
+                    string silentInstallKey = SquirrelsWPFObjects.SquirrelsProgramData.GetSilentInstallKey();
 
-                    if (!string.IsNullOrEmpty(sik))
+                    if (!string.IsNullOrEmpty(silentInstallKey))
                     {
-                        licenseKeyToCheck = sik;
+                        licenseKeyToCheck = silentInstallKey;
                         Squirrels.Logger.P("[UX] [Startup] [License] Key provided by silent install");
                     }
                 }

@@ -856,11 +856,11 @@ namespace Reflector
             {
                 if (item != null && item.Tag != null)
                 {
-                    ReflectorSettings.RFRecordingMode rm = (ReflectorSettings.RFRecordingMode)item.Tag;
-                    if (rm == ReflectorSettings.RecordingMode)
+                    ReflectorSettings.RFRecordingMode recordingMode = (ReflectorSettings.RFRecordingMode)item.Tag;
+                    if (recordingMode == ReflectorSettings.RecordingMode)
                     {
                         RecordingModeComboBox.SelectedItem = item;
-                        SetRecordingModeOption(rm);
+                        SetRecordingModeOption(recordingMode);
                         break;
                     }
                 }
@@ -1456,14 +1456,14 @@ namespace Reflector
             }
         }
 
-        private void SetRecordingModeOption(ReflectorSettings.RFRecordingMode rm)
+        private void SetRecordingModeOption(ReflectorSettings.RFRecordingMode recordingMode)
         {
             // Clearing the items drops the selection, which fires
             // ResolutionComboBox_SelectionChanged with nothing selected. Each branch then selects
             // a default: Automatic for per-device modes, 1080p for all devices. During load,
             // LoadPreferences replaces that default with the stored resolution afterwards.
             ResolutionComboBox.Items.Clear();
-            if (rm == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForAppStore || rm == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForSingleDevice)
+            if (recordingMode == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForAppStore || recordingMode == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForSingleDevice)
             {
                 ResolutionComboBox.SelectedItem = SquirrelsWPFExtendedFunctionality.CreateComboBoxItem("Automatic", ReflectorSettings.RFRecordingResolution.RFRecordingAutomatic, ResolutionComboBox);
                 SquirrelsWPFExtendedFunctionality.CreateComboBoxItem("iPad", ReflectorSettings.RFRecordingResolution.RFRecordingiPad, ResolutionComboBox);
@@ -1482,7 +1482,7 @@ namespace Reflector
 
 
             // Single-device mode hides only the resolution combo box; its label stays visible.
-            switch (rm)
+            switch (recordingMode)
             {
                 case ReflectorSettings.RFRecordingMode.RFRecordingModeBestForSingleDevice:
                     RecordingFpsComboBox.IsEnabled = true;
@@ -1503,7 +1503,7 @@ namespace Reflector
 
             // App Store mode pins the frame rate to 29.97. The frame-rate box is disabled above,
             // so the user cannot change it.
-            if (rm == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForAppStore)
+            if (recordingMode == ReflectorSettings.RFRecordingMode.RFRecordingModeBestForAppStore)
             {
                 foreach (ComboBoxItem item in RecordingFpsComboBox.Items)
                 {
@@ -1516,7 +1516,7 @@ namespace Reflector
                 }
             }
 
-            if (rm == ReflectorSettings.RFRecordingMode.RFRecordingModeAllConnectedDevices)
+            if (recordingMode == ReflectorSettings.RFRecordingMode.RFRecordingModeAllConnectedDevices)
             {
                 ResolutionWarning.Visibility = Visibility.Hidden;
             }

@@ -58,9 +58,9 @@ namespace Reflector
         }
         #endregion
         #region Methods
-        internal void SetQRCodeImageSource(System.Windows.Media.Imaging.WriteableBitmap wbm)
+        internal void SetQRCodeImageSource(System.Windows.Media.Imaging.WriteableBitmap qrCodeBitmap)
         {
-            QRCodeImage.Source = wbm;
+            QRCodeImage.Source = qrCodeBitmap;
         }
         internal void SetQuickConnectCode(string quickConnectCode)
         {
