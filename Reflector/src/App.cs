@@ -139,7 +139,7 @@ namespace Reflector
             }
             catch (Exception ex)
             {
-                Logger.I("App", "[UX] [Update] Unable to check for update asynchronously. Exception: " + ex.Message);
+                Logger.I(App.TAG, "[UX] [Update] Unable to check for update asynchronously. Exception: " + ex.Message);
             }
         }
 

@@ -155,7 +155,7 @@ namespace Reflector
             DateTime errorTime = DateTime.Now;
             // "HH" is a 24-hour clock, so 01:05:09 and 13:05:09 stay apart. Because the
             // writer opens in append mode, a repeated name adds to the existing file.
-            string errorLogFileName = "ReflectorTeacherError_" + errorTime.ToString("yyyyMMddHHmmss") + ".log";
+            string errorLogFileName = APPSHORTNAME + "Error_" + errorTime.ToString("yyyyMMddHHmmss") + ".log";
             string errorLogFolder = SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(ReflectorRegistrySettings.UseRoamingFolder);
             string errorLogFullPath = System.IO.Path.Combine(errorLogFolder, errorLogFileName);
             
@@ -170,7 +170,7 @@ namespace Reflector
                 }
             }
 
-            string thisMessage = "Reflector Teacher has encountered an error and must now close. A log has been created at " + errorLogFullPath;
+            string thisMessage = APPNAME + " has encountered an error and must now close. A log has been created at " + errorLogFullPath;
             MessageWindow mw = new MessageWindow(thisMessage);
 
             App thisApp = (App)System.Windows.Application.Current;

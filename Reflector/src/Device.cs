@@ -670,11 +670,11 @@ namespace Reflector {
 
                 // A client id of "UNKNOWNDEVICE" is treated as having no id, so it can never match
                 // another device by id.
-                clientId = (Client.Id == "UNKNOWNDEVICE") ? null : Client.Id;
+                clientId = (Client.Id == App.UNKNOWNDEVICEID) ? null : Client.Id;
 
                 // A type of None gives no type part, so typeAndNameId stays null for that client.
                 // Otherwise the enum member name is used, as in "IPhoneX".
-                string clientDeviceTypeString = ((long)ClientConnectionDeviceType == (long)RFWinClientDeviceType.None) ? null : ClientConnectionDeviceType.ToString();
+                string clientDeviceTypeString = (ClientConnectionDeviceType == RFWinClientDeviceType.None) ? null : ClientConnectionDeviceType.ToString();
 
                 string clientNameString = string.IsNullOrWhiteSpace(_Client.Name) ? null : SquirrelsConversion.ConvertSpecialChars(_Client.Name, true);
 

@@ -263,7 +263,7 @@ namespace Reflector
             DeviceScaling scaling = DeviceScaling.AllDeviceScalings.FirstOrDefault((DeviceScaling s) => s.KeyboardShortcut == shortcut);
             if (scaling != null)
             {
-                SetSelectedDeviceScaling((DeviceScaling.Scalings)(int)scaling.Scaling, true);
+                SetSelectedDeviceScaling((DeviceScaling.Scalings)scaling.Scaling, true);
                 e.Handled = true;
             }
         }
@@ -351,7 +351,7 @@ namespace Reflector
         private void ScalingMenuItem_Click(object sender, RoutedEventArgs e)
         {
             DeviceScaling scaling = (DeviceScaling)((MenuItem)sender).Tag;
-            SetSelectedDeviceScaling((DeviceScaling.Scalings)(int)scaling.Scaling, true);
+            SetSelectedDeviceScaling((DeviceScaling.Scalings)scaling.Scaling, true);
         }
 
         private void ScreenshotMenuItem_Click(object sender, RoutedEventArgs e)
@@ -613,7 +613,7 @@ namespace Reflector
 
         internal void SetSelectedDeviceScaling(DeviceScaling.Scalings scaling, bool updateLayout)
         {
-            SelectedDeviceScaling = GetDeviceScaling((RFWinLayoutScaleMode)(int)scaling);
+            SelectedDeviceScaling = GetDeviceScaling((RFWinLayoutScaleMode)scaling);
             Device.Scaling = SelectedDeviceScaling.Scaling;
             if (updateLayout)
             {

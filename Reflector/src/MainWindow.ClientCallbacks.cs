@@ -38,7 +38,6 @@ namespace Reflector
     using CheckBox = System.Windows.Controls.CheckBox;
     using MessageBox = System.Windows.MessageBox;
     using Point = System.Windows.Point;
-    using SquirrelsWPFControls;
     using System.Windows.Threading;
     using Brushes = System.Windows.Media.Brushes;
 

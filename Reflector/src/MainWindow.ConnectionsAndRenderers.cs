@@ -139,9 +139,9 @@ namespace Reflector
             // asked for again first, so the lookup has something to match on.
             if (!device.RememberedDataRecovered)
             {
-                if (string.IsNullOrEmpty(device.Id) || device.Id == "UNKNOWNDEVICE" || device.DeviceCategory == Device.DeviceCategories.Unknown)
+                if (string.IsNullOrEmpty(device.Id) || device.Id == App.UNKNOWNDEVICEID || device.DeviceCategory == Device.DeviceCategories.Unknown)
                 {
-                    if (string.IsNullOrEmpty(clientConnection.Id) || clientConnection.Id == "UNKNOWNDEVICE")
+                    if (string.IsNullOrEmpty(clientConnection.Id) || clientConnection.Id == App.UNKNOWNDEVICEID)
                     {
                         Logger.P("[UX] Device doesn't have ID. Attempt to retrieve");
                         clientConnection.UpdateClientId();
@@ -168,11 +168,11 @@ namespace Reflector
             if (device.Client.OldDeviceType != device.Client.DeviceType)
             {
                 // Firetv frameless option
-                if (((long)device.Client.DeviceType) == 1073741824L || ((long)device.Client.OldDeviceType) == 1073741824L)
+                if (device.Client.DeviceType == 1073741824 || device.Client.OldDeviceType == 1073741824)
                 {
                     // Entering this type turns frameless content on, and leaving it turns it off.
                     // Changes between any other types fall through to the frame rebuild below.
-                    if (((long)device.Client.DeviceType) == 1073741824L)
+                    if (device.Client.DeviceType == 1073741824)
                     {
                         device.SwitchForFrameLessContent = true;
                     }
@@ -337,7 +337,7 @@ namespace Reflector
                 }
 
                 // Hides the header's webcam-on indicator when the closing client has this type.
-                if (device != null && device.Client != null && (long)device.Client.DeviceType == 262144L)
+                if (device != null && device.Client != null && device.Client.DeviceType == (int)RFWinClientDeviceType.Webcam)
                 {
                     MainWindowInstance.HeaderWebcamButtonWebcamOnImage.Visibility = Visibility.Hidden;
                 }

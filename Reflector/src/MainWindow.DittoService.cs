@@ -562,7 +562,7 @@ namespace Reflector
         {
             // The stored override deployment code is cleared before the core pairing so a later
             // check does not treat the old deployment as overridden.
-            SquirrelsProgramData.StoreValueForKey(DITTOOVERRIDEREGDEPLOYCODE, (string)null, false);
+            SquirrelsProgramData.StoreValueForKey(DITTOOVERRIDEREGDEPLOYCODE, null, false);
 
             ServerWrapper.ClearDittoPairing();
         }

@@ -249,8 +249,7 @@ namespace Reflector
 			{
 				return;
 			}
-			DeviceWindow deviceWindow = ((DeviceWindow)DeviceWindow.OpenDeviceWindows[deviceId]);
-			deviceWindow.OutputUiSizes();
+			DeviceWindow.OpenDeviceWindows[deviceId].OutputUiSizes();
 		}
 
 
@@ -498,10 +497,8 @@ namespace Reflector
 						Logger.V("[UX] [CMD] Window shown");
 					}
 				}
-				System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
-				DispatcherPriority priority = System.Windows.Threading.DispatcherPriority.ContextIdle;
 				Action action = () => { CheckPassedCommandLineArgsTimer.Start(); };
-				dispatcher.BeginInvoke((Delegate)action, priority);
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(action, DispatcherPriority.ContextIdle);
 			}
 		}
 
@@ -517,7 +514,7 @@ namespace Reflector
 			RefreshRenderers();
 			// After UpdateRenderersTimer_Tick resets the count to 0, this refreshes four times in
 			// all (counts 0, 1, 2 and 3) and then stops.
-			if (RefreshRenderersCount < 3)
+			if (RefreshRenderersCount < REFRESHRENDERERSMAXATTEMPTS)
 			{
 				RefreshRenderersCount++;
 				RefreshRenderersTimer.Start();
@@ -601,7 +598,7 @@ namespace Reflector
 			device = new Device(clientConnection);
 			GetRememberedDeviceData(device);
 			// This device type starts at half scale.
-			if (clientConnection.DeviceType == 262144)
+			if (clientConnection.DeviceType == (int)RFWinClientDeviceType.Webcam)
 			{
 				device.Scaling = (RFServerWrapper.RFWinLayoutScaleMode)DeviceScaling.Scalings.HalfSize;
 			}
@@ -859,7 +856,7 @@ namespace Reflector
 				{
 					DateTime lastConnectTime = lastConnect.Value;
 					ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Device last connected " + lastConnect);
-					if (lastConnectTime.AddMilliseconds(5 * 1000) < DateTime.Now)
+					if (lastConnectTime.AddMilliseconds(DEVICERECONNECTGRACEPERIOD) < DateTime.Now)
 					{
 						ReflectorSettings.LogRememberedDevicesWriteLine(" [APRVPRMT] Found prompted and approved device, but it last disconnected too long ago: " + device.ToString());
 						Logger.P("[UX] [REMDVCS] [APRVPRMT] Disconnecting device " + device.Name + " because it was last conected too long ago");

@@ -382,7 +382,7 @@ namespace Reflector
                     }
                     else
                     {
-                        layoutDevice.fixedTopSpace = 45;
+                        layoutDevice.fixedTopSpace = (int)deviceWindow.window.HeaderHeight;
                     }
                     // Scales so that the longer side equals BoundingSize while keeping the ratio.
                     // Example: 1080 x 1920 with BoundingSize 960 gives scale 0.5 and a size of 540
@@ -485,13 +485,13 @@ namespace Reflector
                                         // inset share. Example: width 500, frame image width 1000
                                         // and inset total 200 give a client width of 500 - 0.2 *
                                         // 500 = 400.
-                                        deviceWindow.window.Client.Width = deviceWindowLayout.width - (((DeviceFrame)deviceWindow.window.SelectedDeviceFrame).InsetMarginsTotalWidth / ((DeviceFrame)deviceWindow.window.SelectedDeviceFrame).FrameImageSource.Width) * deviceWindowLayout.width;
+                                        deviceWindow.window.Client.Width = deviceWindowLayout.width - (deviceWindow.window.SelectedDeviceFrame.InsetMarginsTotalWidth / deviceWindow.window.SelectedDeviceFrame.FrameImageSource.Width) * deviceWindowLayout.width;
                                         deviceWindow.window.ResetEclipseSize();
                                         deviceWindow.window.Width = deviceWindowLayout.width;
                                     }
                                     else
                                     {
-                                        deviceWindow.window.Client.Width = deviceWindowLayout.width - (((DeviceFrame)deviceWindow.window.SelectedDeviceFrame).InsetMarginsTotalHeight / ((DeviceFrame)deviceWindow.window.SelectedDeviceFrame).FrameImageSource.Height) * deviceWindowLayout.width;
+                                        deviceWindow.window.Client.Width = deviceWindowLayout.width - (deviceWindow.window.SelectedDeviceFrame.InsetMarginsTotalHeight / deviceWindow.window.SelectedDeviceFrame.FrameImageSource.Height) * deviceWindowLayout.width;
                                         deviceWindow.window.ResetEclipseSize();
                                         deviceWindow.window.Width = deviceWindowLayout.width;
                                     }
@@ -551,8 +551,8 @@ namespace Reflector
         /// </summary>
         internal static void UpdateServerWithSelectedFrame(Device device, int clientIndex)
         {
-            DeviceFrame.DeviceColors deviceColor = (DeviceFrame.DeviceColors)(device.Frame != null ? device.Frame.DeviceColor : DeviceFrame.DeviceColors.DeviceColorsNone);
-            Device.DeviceTypes deviceType = (Device.DeviceTypes)(device.Frame != null ? device.Frame.DeviceType : Device.DeviceTypes.Unknown);
+            DeviceFrame.DeviceColors deviceColor = device.Frame != null ? device.Frame.DeviceColor : DeviceFrame.DeviceColors.DeviceColorsNone;
+            Device.DeviceTypes deviceType = device.Frame != null ? device.Frame.DeviceType : Device.DeviceTypes.Unknown;
             string castDeviceSuffix = "";
             // Only cast device types carry a ratio, which is taken from the client's connection
             // device type.

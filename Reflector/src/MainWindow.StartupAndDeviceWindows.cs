@@ -419,7 +419,7 @@ namespace Reflector
             MenuItem aboutMenu = new MenuItem();
             // "%@" is the placeholder in the resource string and is replaced with the product
             // name.
-            aboutMenu.Header = Reflector.Properties.Resources.AboutReflector.Replace("%@", "Reflector Teacher") + "...";
+            aboutMenu.Header = Reflector.Properties.Resources.AboutReflector.Replace("%@", App.APPNAME) + "...";
             aboutMenu.Click += AboutMenuItem_Click;
             MainContextMenu.Items.Add(aboutMenu);
 
@@ -446,7 +446,7 @@ namespace Reflector
 
             // add "exit" menu item
             MenuItem exitMenu = new MenuItem();
-            exitMenu.Header = Reflector.Properties.Resources.QuitReflector.Replace("%@", "Reflector Teacher");
+            exitMenu.Header = Reflector.Properties.Resources.QuitReflector.Replace("%@", App.APPNAME);
             exitMenu.Click += ExitMenuItem_Click;
             MainContextMenu.Items.Add(exitMenu);
 

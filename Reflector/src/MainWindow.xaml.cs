@@ -126,7 +126,7 @@ namespace Reflector
             // Must run before Hide and HideMenu, which use elements created from the XAML.
             InitializeComponent();
 
-            Title = "Reflector Teacher";
+            Title = App.APPNAME;
 
             Icon = App.GetIcon();
 

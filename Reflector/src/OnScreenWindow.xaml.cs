@@ -16,7 +16,7 @@ namespace Reflector
     {
         private const string TAG = "OSCWND";
 
-        private WinDTReceiverOnscreenCodePosition Position = new WinDTReceiverOnscreenCodePosition();
+        private WinDTReceiverOnscreenCodePosition Position = WinDTReceiverOnscreenCodePosition.OnscreenCodeDefault;
         private Forms.Screen Screen;
 
         public OnScreenWindow(string onScreenCode, Forms.Screen screen = null)

@@ -17,7 +17,7 @@ namespace Reflector
 
         public static string AirPlayPassword
         {
-            // One receiver password serves both versions' names for it.
+            // AirPlayPassword is another name for the stored receiver Password.
             get { return ReflectorSettings.Password; }
             set { ReflectorSettings.Password = value; }
         }

@@ -54,7 +54,6 @@ namespace RFServerWrapper
         Windows,
         Emulator,
         DittoLevel1,
-        // MainWindow tests the raw type 0x40000 (262144) when a webcam client goes away.
         Webcam = 0x40000
     }
 }
